@@ -1,0 +1,25 @@
+using Newtonsoft.Json;
+using System.IO.Ports;
+using Calrebex.AuthCollection.Auth.AuthBLL;
+using Calrebex.AuthCollection.Code;
+using Calrebex.AuthCollection.Code.CalrebexEventCodes;
+using Calrebex.AuthCollection.Model;
+using Calrebex.Helpers;
+using Calrebex.Helpers.LogHelpers;
+
+namespace Calrebex.AuthCollection.Auth.SerialPort
+{
+    /// <summary>
+    /// 经典蓝牙授权
+    /// </summary>
+    public class BluetoothTokenAuth : BluetoothAuthBase
+    {
+        /// <summary>
+        /// Classic Bluetooth authorization uses the token service, not work orders.
+        /// </summary>
+        public BluetoothTokenAuth()
+        {
+            isOrderAuth = false;
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using Calrebex.Core;
+
+namespace Calrebex.AuthCollection.Auth.TCP
+{
+    public class LinuxAuth : LinuxAuthBase
+    {
+        public LinuxAuth()
+        {
+            // Order-based authorization over the Linux flow.
+            this.isOrderAuth = true;
+        }
+    }
+}

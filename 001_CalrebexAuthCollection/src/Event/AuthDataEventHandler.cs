@@ -1,0 +1,9 @@
+using Calrebex.Event;
+
+namespace Calrebex.AuthCollection.Event
+{
+    /// <summary>
+    /// Carries the authorization result data.
+    /// </summary>
+    public delegate void AuthDataEventHandler(object sender, AuthDataEventArgs e);
+}

@@ -1,0 +1,9 @@
+using Calrebex.Event;
+
+namespace Calrebex.AuthCollection.Event
+{
+    /// <summary>
+    /// Carries progress updates.
+    /// </summary>
+    public delegate void ProgressEventHandler(object sender, ProgressEventArgs e);
+}
