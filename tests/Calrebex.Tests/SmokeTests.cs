@@ -1,0 +1,9 @@
+using Xunit;
+namespace Calrebex.Tests
+{
+    public class SmokeTests
+    {
+        [Fact]
+        public void Runs() { Assert.True(new ElleLin.BaseResponse { success = true }.success); }
+    }
+}
