@@ -1,11 +1,9 @@
 using System;
 using System.Net.Sockets;
-using Calrebex.Communication;
 using Calrebex.Model;
 using Newtonsoft.Json;
 using Calrebex.Util;
 using System.Text;
-using Calrebex.Module.BottomCommunication;
 namespace Calrebex.Module.ProtocolServer
 {
     public abstract class ComServerBase : CommunicationServer

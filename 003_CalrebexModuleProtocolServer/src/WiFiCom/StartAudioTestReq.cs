@@ -1,4 +1,3 @@
-using Calrebex.Communication;
 
 namespace Calrebex.Module.ProtocolServer.WiFiCom
 {

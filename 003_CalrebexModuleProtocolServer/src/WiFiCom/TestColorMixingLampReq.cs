@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using Calrebex.Communication;
 
 namespace Calrebex.Module.ProtocolServer.WiFiCom
 {

@@ -1,4 +1,3 @@
-using Calrebex.Communication;
 using Newtonsoft.Json;
 
 namespace Calrebex.Module.ProtocolServer.WiFiCom

@@ -1,4 +1,3 @@
-using Calrebex.Core;
 using Calrebex.Util;
 
 namespace Calrebex.Module.ProtocolServer.WiFiCom

@@ -46,7 +46,11 @@ namespace Calrebex.Module.ProtocolServer.ZigbeeCom
         public enum ProductionTestType
         {
             Module = 0,
-            GateWay = 1
+            GateWay = 1,
+            PRODUCTION_TEST_MODE_START,
+            PRODUCTION_TEST_MODE_RESUME,
+            New,
+            Old
         }
         public bool IsWritePid { get; set; }
         public bool IsWriteSign { get; set; }

@@ -3,7 +3,6 @@ using System.Dynamic;
 using Calrebex.AuthCollection.Code;
 using Calrebex.AuthCollection.Helper;
 using Calrebex.AuthCollection.Model;
-using Calrebex.Module.CommunicationServer;
 
 namespace Calrebex.AuthCollection.Auth.AuthBLL
 {

@@ -1,8 +1,6 @@
 using Calrebex.AuthCollection.API;
 using Calrebex.AuthCollection.Config.ViewModelClass;
 using Calrebex.AuthCollection.Enums;
-using Calrebex.Core.Core;
-using Calrebex.Core.IF;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using Calrebex.AuthCollection.Extend;
@@ -10,7 +8,6 @@ using Calrebex.AuthCollection.Code;
 using Calrebex.Module.ProtocolServer.WiFiCom;
 using ElleLin;
 using Calrebex.AuthCollection.Model;
-using Calrebex.Module.ProtocolServer.Model.Enum;
 
 namespace Calrebex.AuthCollection.Auth.AuthBLL
 {
