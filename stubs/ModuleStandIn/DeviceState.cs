@@ -36,7 +36,7 @@ namespace Calrebex.Stubs
         /// <summary>模组读配置时带出的其余字段 (check_pin 等)</summary>
         public JObject Config { get; set; } = new JObject();
         /// <summary>模组生来就有的键值 (imei, 它自己生成的公钥 ...), 按键名</summary>
-        public Dictionary<string, string> Store { get; set; } = new Dictionary<string, string>();
+        public Dictionary<string, string> Store { get; set; } = new Dictionary<string, string> { ["imei"] = "860000000000001" };
     }
 
     /// <summary>

@@ -182,7 +182,8 @@ namespace Calrebex.Stubs
                     state.Store.Remove(key + ":partition");
                     break;
                 case 4:
-                    ret = state.Store.TryGetValue(key, out string value);
+                    string value = Own(state, key);
+                    ret = value != null || state.Store.TryGetValue(key, out value);
                     rsp["value"] = value;
                     break;
                 case 5:
@@ -196,6 +197,26 @@ namespace Calrebex.Stubs
             rsp["ret"] = ret;
             if (!ret) rsp["errMsg"] = "no data for " + key;
             return rsp;
+        }
+
+        /// <summary>
+        /// 模组自己生成的值 (程序只读): 由它的 uuid、MAC 和芯片 id 算出
+        /// </summary>
+        private static string Own(DeviceState state, string key)
+        {
+            string seed = state.Uuid + state.Mac + state.Settings.ChipId;
+            switch (key)
+            {
+                case "localAuthSignHash":
+                    return DeviceState.Crc32("sign" + seed).ToString("x8");
+                case "localAuthSignMessageResult":
+                    return state.Store.ContainsKey("localAuthSignMessage") ? "1" : null;
+                case "publicKeyMatter":
+                case "publicKeyMtls":
+                    string pub = DeviceState.Crc32(key + seed).ToString("x8") + DeviceState.Crc32(seed + key).ToString("x8");
+                    return new JObject { [key] = pub, ["crc32" + char.ToUpper(key[0]) + key.Substring(1)] = DeviceState.Crc32(pub) }.ToString(Newtonsoft.Json.Formatting.None);
+            }
+            return null;
         }
 
         private static bool SetMac(DeviceState state, string mac)

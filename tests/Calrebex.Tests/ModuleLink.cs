@@ -10,7 +10,7 @@ namespace Calrebex.Tests
     /// A serial link to the module stand-in: a socat pty pair in a temporary directory, with the stand-in on one
     /// end and <see cref="PortName"/> (a link named <c>linkName</c>) for the program. The program's SerialPort can
     /// open a pty only with the LD_PRELOAD library of stubs/ptyshim, which the test run sets (see the test project).
-    /// Dispose stops socat and the stand-in and removes the directory.
+    /// Dispose stops socat and the stand-in and removes the directory. <see cref="OverTcp"/> gives a TCP stand-in.
     /// </summary>
     public sealed class ModuleLink : IDisposable
     {
@@ -35,6 +35,23 @@ namespace Calrebex.Tests
             StandIn.StartSerial(moduleEnd);
         }
 
+        private ModuleLink(ModuleStandIn standIn, int port)
+        {
+            StandIn = standIn;
+            Port = port;
+        }
+
+        /// <summary>
+        /// The stand-in listening on 127.0.0.1:<see cref="Port"/> instead (modules reached over TCP).
+        /// </summary>
+        public static ModuleLink OverTcp(string protocol, DeviceSettings settings = null)
+        {
+            var standIn = new ModuleStandIn(ModuleProtocol.Create(protocol), DeviceState.FromSettings(settings));
+            return new ModuleLink(standIn, standIn.StartTcp(0));
+        }
+
+        /// <summary>The TCP port of <see cref="OverTcp"/>.</summary>
+        public int Port { get; }
         /// <summary>The port name to give the program (the path of its end of the link).</summary>
         public string PortName { get; }
         public string Directory { get; }
@@ -45,15 +62,19 @@ namespace Calrebex.Tests
         public void Dispose()
         {
             // socat first: its end going away ends the stand-in's read.
-            try
+            if (socat != null)
             {
-                if (!socat.HasExited) socat.Kill();
-                socat.WaitForExit(5000);
+                try
+                {
+                    if (!socat.HasExited) socat.Kill();
+                    socat.WaitForExit(5000);
+                }
+                catch (InvalidOperationException) { }
+                socat.Dispose();
             }
-            catch (InvalidOperationException) { }
-            socat.Dispose();
             StandIn?.Stop();
-            try { System.IO.Directory.Delete(Directory, true); } catch (IOException) { }
+            if (Directory != null)
+                try { System.IO.Directory.Delete(Directory, true); } catch (IOException) { }
         }
     }
 }
