@@ -26,12 +26,14 @@ case "${1:-}" in
     shim
     ;;
   start)
-    dir="$(cd "${2:?usage: $0 start DIR [NAME] [OPTIONS]}" && pwd)"; name="${3:-COM5}"; shift $(( $# < 3 ? $# : 3 ))
+    dir="$(cd "${2:?usage: $0 start DIR [NAME] [OPTIONS]}" && pwd)"; shift 2
+    name=COM5; if [ $# -gt 0 ] && [ "${1#--}" = "$1" ]; then name="$1"; shift; fi
     pids="$dir/$name.pids"
     [ -f "$pids" ] && { echo "already started: $pids" >&2; exit 1; }
     so="$(shim)"
     exe="$here/ModuleStandIn/bin/Debug/net48/ModuleStandIn.exe"
     [ -f "$exe" ] || dotnet build "$here/ModuleStandIn/ModuleStandIn.csproj" -v q -nologo >&2
+    : >"$dir/$name.log"
     socat pty,raw,echo=0,link="$dir/$name" pty,raw,echo=0,link="$dir/$name.module" >>"$dir/$name.log" 2>&1 &
     echo $! >"$pids"
     for _ in $(seq 100); do [ -e "$dir/$name.module" ] && [ -e "$dir/$name" ] && break; sleep 0.05; done
@@ -39,6 +41,8 @@ case "${1:-}" in
     [ $# -gt 0 ] || set -- --protocol wifi
     mono "$exe" --serial "$dir/$name.module" "$@" >>"$dir/$name.log" 2>&1 &
     echo $! >>"$pids"
+    # ready once the stand-in has opened its end
+    for _ in $(seq 200); do grep -q "module stand-in .* on $dir/$name.module" "$dir/$name.log" 2>/dev/null && break; sleep 0.05; done
     echo "LD_PRELOAD=$so"
     ;;
   stop)
