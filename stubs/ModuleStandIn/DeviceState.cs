@@ -20,7 +20,7 @@ namespace Calrebex.Stubs
         /// <summary>固件名 / 版本 (固件指纹)</summary>
         public string FirmName { get; set; } = "standin_wifi";
         public string FirmVer { get; set; } = "1.0.0";
-        /// <summary>芯片</summary>
+        /// <summary>芯片 (报芯片的协议用)</summary>
         public string Chip { get; set; } = "BK7231N";
         /// <summary>进入产测时回的能力字节 (十六进制)</summary>
         public string Capability { get; set; } = "00";
