@@ -211,11 +211,17 @@ namespace Calrebex.Module
                 m_log(OperateType.Send, sendBytes);
                 for (int r = 0; r < receiveRetryTimes; r++)
                 {
-                    Thread.Sleep(receiveRetryInterval);
-                    for (int n; (n = m_connect.Read(chunk, 0, chunk.Length)) > 0;)
+                    // 一次查询最多等 receiveRetryInterval 毫秒, 缓冲区中已有完整的帧时提前结束
+                    var deadline = DateTime.Now.AddMilliseconds(receiveRetryInterval);
+                    do
                     {
-                        buffer.AddRange(chunk.Take(n));
+                        Thread.Sleep(Math.Min(5, receiveRetryInterval));
+                        for (int n; (n = m_connect.Read(chunk, 0, chunk.Length)) > 0;)
+                        {
+                            buffer.AddRange(chunk.Take(n));
+                        }
                     }
+                    while (DateTime.Now < deadline && (CommunicationHelper.ExtractFrame(buffer.ToArray(), pattern, out TRecv _, out byte[] _) & ExtractResult.Over) == 0);
                     while (buffer.Count > 0)
                     {
                         var result = CommunicationHelper.ExtractFrame(buffer.ToArray(), pattern, out TRecv frame, out byte[] skipped);
