@@ -114,13 +114,13 @@ namespace Calrebex.AuthCollection.Auth
             {
                 retMsg = null;
                 AuthConfigModel authConfig = new AuthConfigModel();
-                string authSdkInfoPath = AuthBaseInfo.AppDataPath + "\\calrebex\\AuthSDK";
+                string authSdkInfoPath = Path.Combine(AuthBaseInfo.AppDataPath, "calrebex", "AuthSDK");
                 if (!Directory.Exists(authSdkInfoPath))
                 {
                     Directory.CreateDirectory(authSdkInfoPath);
                 }
 
-                string sdkConfigPath = $"{authSdkInfoPath}\\AuthSdkConfig.json";
+                string sdkConfigPath = Path.Combine(authSdkInfoPath, "AuthSdkConfig.json");
                 if (File.Exists(sdkConfigPath))
                 {
                     // An existing file replaces the defaults entirely; if the JSON is the literal
@@ -155,7 +155,7 @@ namespace Calrebex.AuthCollection.Auth
                 retMsg = null;
                 // Files are cached per token result id, for example
                 // AuthSDK\<id>\<fingerprint>_<firmwareVersion>.json.
-                string confPath = AuthBaseInfo.AppDataPath + "\\calrebex\\AuthSDK\\" + authInfo.m_tokenInfo.result.id + "\\";
+                string confPath = Path.Combine(AuthBaseInfo.AppDataPath, "calrebex", "AuthSDK", authInfo.m_tokenInfo.result.id) + Path.DirectorySeparatorChar;
                 if (!Directory.Exists(confPath))
                 {
                     Directory.CreateDirectory(confPath);
@@ -202,7 +202,7 @@ namespace Calrebex.AuthCollection.Auth
             try
             {
                 retMsg = null;
-                string confPath = AuthBaseInfo.AppDataPath + "\\calrebex\\AuthSDK\\" + authInfo.m_tokenInfo.result.id + "\\";
+                string confPath = Path.Combine(AuthBaseInfo.AppDataPath, "calrebex", "AuthSDK", authInfo.m_tokenInfo.result.id) + Path.DirectorySeparatorChar;
                 if (!Directory.Exists(confPath))
                 {
                     Directory.CreateDirectory(confPath);

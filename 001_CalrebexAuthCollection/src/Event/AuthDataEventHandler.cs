@@ -1,4 +1,3 @@
-using Calrebex.Event;
 
 namespace Calrebex.AuthCollection.Event
 {

@@ -27,7 +27,7 @@ namespace Calrebex.AuthCollection.Model
         /// <summary>
         /// This relative path resolves against the process working directory.
         /// </summary>
-        public string json2binPath = "ExternalTools\\tlsr82xx\\json2bin.exe";
+        public string json2binPath = System.IO.Path.Combine("ExternalTools", "tlsr82xx", "json2bin.exe");
 
         public AuthConfigModel authConfig = new AuthConfigModel();
 

@@ -9,10 +9,8 @@ using Calrebex.AuthCollection.Helper;
 
 namespace Calrebex.AuthCollection.Auth.AuthBLL
 {
-    public class BleAuthBll
+    public partial class BleAuthBll
     {
-        public BleComServer bleComServer { get; set; }
-
         /// <summary>
         /// 商品接口注册
         /// </summary>

@@ -6,8 +6,6 @@ using Calrebex.AuthCollection.Code;
 using Calrebex.AuthCollection.Helper;
 using Calrebex.AuthCollection.Model;
 using Calrebex.Module.ProtocolServer.BleCom;
-using Calrebex.Module.ProtocolServer.ComModel;
-using Calrebex.AuthCollection.Common.Model;
 using Newtonsoft.Json;
 namespace Calrebex.AuthCollection.Auth.AuthBLL
 {

@@ -1,9 +1,7 @@
 using Calrebex.AuthCollection.Code;
-using Calrebex.AuthCollection.Communication.Com_TY;
 using Calrebex.AuthCollection.Helper;
 using Calrebex.AuthCollection.Model;
 using Calrebex.Module.ProtocolServer.BleCom;
-using Calrebex.AuthCollection.Log;
 using System.Management;
 using Newtonsoft.Json.Linq;
 using Calrebex.Module.ProtocolServer;

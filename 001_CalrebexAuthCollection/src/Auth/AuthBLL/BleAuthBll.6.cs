@@ -3,7 +3,6 @@ using System.Dynamic;
 using Calrebex.AuthCollection.Code;
 using Calrebex.AuthCollection.Helper;
 using Calrebex.AuthCollection.Model;
-using Calrebex.Module.CommunicationServer;
 
 namespace Calrebex.AuthCollection.Auth.AuthBLL
 {
@@ -37,7 +36,7 @@ namespace Calrebex.AuthCollection.Auth.AuthBLL
                 // Start announces the total character count so the device knows how much to expect
                 // before the chunks arrive.
                 start.value = extConfig.Length;
-                if (bleComServer.SendData((int)ProtocolTypeEnum.PT_RUNUPDATIAPS, start, out model, 1, 60, 50))
+                if (bleComServer.SendData(18, start, out model, 1, 60, 50))
                 {
                     if (model == null || model?.Ret == false)
                         return FunctionHelper.ReturnMessage(AuthMsgCode.WriteFindMySecondFail, out retMsg, CommonMsgCode.StartWriteDataFail.GetCurrentCodeDesc());
@@ -60,7 +59,7 @@ namespace Calrebex.AuthCollection.Auth.AuthBLL
                     // The offset lets the device place each chunk by position rather than by
                     // arrival order.
                     trans.offset = i;
-                    if (bleComServer.SendData((int)ProtocolTypeEnum.PT_RUNUPDATIAPS, trans, out model, 1, 10, 500))
+                    if (bleComServer.SendData(18, trans, out model, 1, 10, 500))
                     {
                         if (model == null || model?.Ret == false)
                             return FunctionHelper.ReturnMessage(AuthMsgCode.WriteFindMySecondFail, out retMsg, CommonMsgCode.TranslateDataFail.GetCurrentCodeDesc());
@@ -78,7 +77,7 @@ namespace Calrebex.AuthCollection.Auth.AuthBLL
                 // The end message carries no text, only the checksum of the full text.
                 end.crc32 = crc;
 
-                if (bleComServer.SendData((int)ProtocolTypeEnum.PT_RUNUPDATIAPS, end, out model, 1, 60, 50))
+                if (bleComServer.SendData(18, end, out model, 1, 60, 50))
                 {
                     if (model == null || model?.Ret == false)
                         return FunctionHelper.ReturnMessage(AuthMsgCode.WriteFindMySecondFail, out retMsg, CommonMsgCode.EndingDataFail.GetCurrentCodeDesc());
@@ -96,7 +95,7 @@ namespace Calrebex.AuthCollection.Auth.AuthBLL
                 start.key = "findmyV2";
                 start.value = extConfig;
                 start.encode = "utf8";
-                if (bleComServer.SendData((int)ProtocolTypeEnum.PT_RUNUPDATIAPS, start, out model, 1, 60, 50))
+                if (bleComServer.SendData(18, start, out model, 1, 60, 50))
                 {
                     if (model != null && model.Ret)
                     { return true; }

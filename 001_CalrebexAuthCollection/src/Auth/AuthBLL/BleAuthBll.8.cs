@@ -3,18 +3,13 @@ using System.Dynamic;
 using Calrebex.Module.ProtocolServer.BleCom;
 using Newtonsoft.Json;
 using Calrebex.AuthCollection.Model;
-using Calrebex.Core.Common;
 using Calrebex.Module.ProtocolServer;
-using Calrebex.AuthCollection.Package;
 using ElleLin;
 using System.Security.Cryptography;
-using Calrebex.Module.Log;
 using Calrebex.AuthCollection.Code;
 using Calrebex.AuthCollection.Helper;
 using System.Net.NetworkInformation;
-using static Calrebex.AuthCollection.Enums.EnumCollection;
 using Calrebex.AuthCollection.Enums;
-using Calrebex.Module.CommonLib;
 
 namespace Calrebex.AuthCollection.Auth.AuthBLL
 {

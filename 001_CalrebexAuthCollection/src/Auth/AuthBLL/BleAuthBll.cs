@@ -14,7 +14,7 @@ namespace Calrebex.AuthCollection.Auth.AuthBLL
     /// <summary>
     /// 授权业务
     /// </summary>
-    public class BleAuthBll
+    public partial class BleAuthBll
     {
         public BleComServer bleComServer { get; set; }
 

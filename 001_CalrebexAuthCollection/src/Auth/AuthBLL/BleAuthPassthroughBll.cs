@@ -7,7 +7,6 @@ using Calrebex.AuthCollection.Server;
 using Calrebex.AuthCollection.Model;
 using Calrebex.AuthCollection.Code;
 using Calrebex.AuthCollection.Helper;
-using Calrebex.AuthCollection.Config;
 
 
 namespace Calrebex.AuthCollection.Auth.AuthBLL

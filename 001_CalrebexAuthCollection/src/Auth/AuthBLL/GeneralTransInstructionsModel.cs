@@ -1,17 +1,3 @@
-using Calrebex.AuthCollection.API;
-using Calrebex.AuthCollection.Config.ViewModelClass;
-using Calrebex.AuthCollection.Enums;
-using Calrebex.Core.Core;
-using Calrebex.Core.IF;
-using Newtonsoft.Json.Linq;
-using Newtonsoft.Json;
-using Calrebex.AuthCollection.Extend;
-using Calrebex.AuthCollection.Code;
-using Calrebex.Module.ProtocolServer.WiFiCom;
-using ElleLin;
-using Calrebex.AuthCollection.Model;
-using Calrebex.Module.ProtocolServer.Model.Enum;
-
 namespace Calrebex.AuthCollection.Auth.AuthBLL
 {
     /// <summary>

@@ -6,7 +6,6 @@ using Calrebex.AuthCollection.Code;
 using Calrebex.AuthCollection.Conf;
 using Calrebex.AuthCollection.Helper;
 using Calrebex.AuthCollection.Model;
-using Calrebex.AuthCollection.Log;
 using Calrebex.AuthCollection.Model.LinuxAuthModel;
 using Calrebex.AuthCollection.Enums;
 using Calrebex.Module.ProtocolServer.LinuxCom;
@@ -29,7 +28,7 @@ namespace Calrebex.AuthCollection.Auth.AuthBLL
             retMsg = null;
 
             // All HomeKit files share this folder and are told apart only by serial number.
-            var downloadFilePath = Path.Combine(AuthBaseInfo.AppDataPath, "calrebex\\AuthSDK\\ExternalFiles\\Homekit");
+            var downloadFilePath = Path.Combine(AuthBaseInfo.AppDataPath, "calrebex", "AuthSDK", "ExternalFiles", "Homekit");
             if (!Directory.Exists(downloadFilePath))
                 Directory.CreateDirectory(downloadFilePath);
 
@@ -174,7 +173,7 @@ namespace Calrebex.AuthCollection.Auth.AuthBLL
             }
 
             // Boot pictures are kept per tokenId, so different tokens never share a file.
-            var downLoadFilePath = AuthBaseInfo.AppDataPath + "\\calrebex\\AuthSDK\\" + tokenId + "\\";
+            var downLoadFilePath = Path.Combine(AuthBaseInfo.AppDataPath, "calrebex", "AuthSDK", tokenId) + Path.DirectorySeparatorChar;
             if (!Directory.Exists(downLoadFilePath))
             {
                 Directory.CreateDirectory(downLoadFilePath);

@@ -14,13 +14,8 @@ namespace Calrebex.AuthCollection.Auth.AuthBLL
     /// <summary>
     /// Registers a unit's token with the cloud and reads its public keys over the serial link.
     /// </summary>
-    public class LinuxAuthBll
+    public partial class LinuxAuthBll
     {
-        #region variable
-
-        public LinuxComServer linuxComServer { get; set; }
-
-        #endregion
 
         /// <summary>
         /// Returns true only when the cloud accepts the token; on false, retMsg holds the reason

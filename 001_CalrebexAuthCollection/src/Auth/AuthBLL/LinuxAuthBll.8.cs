@@ -1,10 +1,6 @@
-using Calrebex.AuthCollection.Auth.AuthCluster;
-using Calrebex.AuthCollection.Auth.AuthDAL;
 using Calrebex.AuthCollection.Code;
-using Calrebex.AuthCollection.Common;
 using Calrebex.AuthCollection.Enums;
 using Calrebex.AuthCollection.Helper;
-using Calrebex.AuthCollection.LogHelper;
 using Calrebex.AuthCollection.Model;
 using Calrebex.AuthCollection.Model.LinuxAuthModel;
 using Calrebex.Module.ProtocolServer.LinuxCom;

@@ -2,9 +2,7 @@ using Calrebex.AuthCollection.Code;
 using Calrebex.AuthCollection.Helper;
 using Calrebex.AuthCollection.Model;
 using Calrebex.Module.ProtocolServer.WiFiCom;
-using Calrebex.AuthCollection.Common;
 using ElleLin;
-using Calrebex.AuthCollection.LogHelper;
 using Calrebex.AuthCollection.Enums;
 
 namespace Calrebex.AuthCollection.Auth.AuthBLL

@@ -4,8 +4,6 @@ using Calrebex.AuthCollection.Model;
 using Calrebex.AuthCollection.Helper;
 using Calrebex.AuthCollection.Code;
 using ElleLin;
-using Calrebex.AuthCollection.Base;
-using Calrebex.AuthCollection.Protocol;
 using Calrebex.AuthCollection.Model.CloudModel;
 using Newtonsoft.Json;
 using Calrebex.AuthCollection.Enums;

@@ -9,7 +9,7 @@ using Calrebex.Module.ProtocolServer.WiFiCom;
 
 namespace Calrebex.AuthCollection.Auth.AuthBLL
 {
-    public class WifiAuthBll
+    public partial class WifiAuthBll
     {
         public WiFiComServer WifiComServer { get; set; }
 

@@ -6,10 +6,8 @@ using System.Linq;
 using ElleLin;
 using Calrebex.AuthCollection.Model.CloudModel;
 using Calrebex.Module.ProtocolServer.WiFiCom;
-using Calrebex.AuthCollection.Net.Handler;
 using Calrebex.AuthCollection.Code;
 using Calrebex.AuthCollection.Model;
-using Calrebex.ViewModel;
 using Calrebex.AuthCollection.Helper;
 
 namespace Calrebex.AuthCollection.Auth.AuthBLL
@@ -17,14 +15,8 @@ namespace Calrebex.AuthCollection.Auth.AuthBLL
     /// <summary>
     /// API认证的业务类
     /// </summary>
-    public class WifiAuthBll
+    public partial class WifiAuthBll
     {
-
-        /// <summary>
-        /// Firmware link used by SetConfig_2 and GetConfig; it must be assigned before either is
-        /// called, since neither checks it for null.
-        /// </summary>
-        public WiFiComServer WifiComServer { get; set; }
 
         /// <summary>
         /// 写Token设置信息  type = 2合并写

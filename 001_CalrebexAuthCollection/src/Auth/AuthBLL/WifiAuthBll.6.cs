@@ -11,10 +11,8 @@ namespace Calrebex.AuthCollection.Auth.AuthBLL
     /// Handles cloud token checks, public key reads and certificate writes for one Wi-Fi module
     /// over WifiComServer. WifiComServer must be set before use.
     /// </summary>
-    public class WifiAuthBll
+    public partial class WifiAuthBll
     {
-        public WiFiComServer WifiComServer { get; set; }
-
         public readonly int MAX_PARTITION_PACKAGE_SIZE = 1024;
 
         /// <summary>

@@ -4,7 +4,6 @@ using Newtonsoft.Json;
 using Calrebex.AuthCollection.Code;
 using Calrebex.AuthCollection.Enums;
 using Calrebex.AuthCollection.Helper;
-using Calrebex.AuthCollection.Log;
 using Calrebex.AuthCollection.Model;
 using Calrebex.Module.ProtocolServer.WiFiCom;
 using ElleLin;

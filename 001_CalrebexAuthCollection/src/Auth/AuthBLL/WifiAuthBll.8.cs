@@ -12,8 +12,6 @@ using ElleLin;
 using System.Net;
 using Newtonsoft.Json;
 using System.Security.Cryptography;
-using Calrebex.AuthCollection.Model.New;
-using Calrebex.Module.Log;
 using System.Diagnostics;
 
 namespace Calrebex.AuthCollection.Auth.AuthBLL

@@ -6,10 +6,7 @@ namespace Calrebex.AuthCollection.Auth.AuthBLL
     using Calrebex.AuthCollection.Auth;
     using Calrebex.AuthCollection.Code;
     using Calrebex.AuthCollection.Enums;
-    using Calrebex.AuthCollection.Extend;
     using Calrebex.AuthCollection.Model;
-    using Calrebex.Module.ProtocolModule.BottomCommunication.Model;
-    using Calrebex.Module.ProtocolServer.Model.Enum;
     using Calrebex.Module.ProtocolServer.WiFiCom;
 
     /// <summary>

@@ -2,7 +2,6 @@ using Calrebex.Model;
 using Calrebex.Module;
 using System;
 using System.Collections.Generic;
-using Calrebex.Helpers;
 using Calrebex.AuthCollection.Code;
 using Calrebex.AuthCollection.Model;
 using Calrebex.AuthCollection.Auth.AuthBLL;

@@ -4,8 +4,6 @@ using Calrebex.AuthCollection.Auth.AuthBLL;
 using Calrebex.AuthCollection.Code;
 using Calrebex.AuthCollection.Code.CalrebexEventCodes;
 using Calrebex.AuthCollection.Model;
-using Calrebex.Helpers;
-using Calrebex.Helpers.LogHelpers;
 
 namespace Calrebex.AuthCollection.Auth.SerialPort
 {

@@ -3,7 +3,6 @@ using Calrebex.AuthCollection.Code;
 using Calrebex.AuthCollection.Code.CalrebexEventCodes;
 using Calrebex.AuthCollection.Model;
 using Calrebex.AuthCollection.Server;
-using Calrebex.Helpers;
 using Calrebex.Module;
 
 namespace Calrebex.AuthCollection.Auth.SerialPort

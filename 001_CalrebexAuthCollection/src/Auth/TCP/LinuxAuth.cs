@@ -1,4 +1,3 @@
-using Calrebex.Core;
 
 namespace Calrebex.AuthCollection.Auth.TCP
 {

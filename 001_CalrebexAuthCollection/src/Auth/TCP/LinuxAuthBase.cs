@@ -87,7 +87,7 @@ namespace Calrebex.AuthCollection.Auth.TCP
                 // A mismatch fails here without opening a connection.
                 if (!CheckInstructions(LinuxInstruction, authInfo.m_tokenInfo.result.instructions, out strErr))
                 {
-                    ret = ReturnMessage(CommonMsgCode.DismatchInstruction, out retMsg, extendMsg: strErr);
+                    ret = ReturnMessage(CommonMsgCode.DismatchInstruction, out retMsg, errMsg: strErr);
                     return ret;
                 }
                 var builder = HostPortConnect(hostName, port, authInfo.LocalHostName);
@@ -814,7 +814,7 @@ namespace Calrebex.AuthCollection.Auth.TCP
 
                 if (!CheckInstructions(LinuxInstruction, authInfo.m_tokenInfo.result.instructions, out strErr))
                 {
-                    ret = ReturnMessage(CommonMsgCode.DismatchInstruction, out retMsg, extendMsg: strErr);
+                    ret = ReturnMessage(CommonMsgCode.DismatchInstruction, out retMsg, errMsg: strErr);
                     return ret;
                 }
                 var builder = HostPortConnect(hostName, port, authInfo.LocalHostName);
