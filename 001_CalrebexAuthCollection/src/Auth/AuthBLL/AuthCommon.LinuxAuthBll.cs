@@ -4,6 +4,7 @@ namespace Calrebex.AuthCollection.Auth.AuthBLL
     using Module.ProtocolServer.LinuxCom;
     using Model;
     using Code;
+    using LinuxAuthModel = Calrebex.AuthCollection.Model.LinuxAuthModel;
     public partial class LinuxAuthBll
     {
         /// <summary>

@@ -7,6 +7,9 @@ using Calrebex.AuthCollection.Model;
 using Calrebex.AuthCollection.Model.LinuxAuthModel;
 using Calrebex.Module.ProtocolServer.LinuxCom;
 using ElleLin;
+using GeneralConfigPartitionDataReq = Calrebex.Module.ProtocolServer.WiFiCom.GeneralConfigPartitionDataReq;
+using GeneralConfigPartitionFinishReq = Calrebex.Module.ProtocolServer.WiFiCom.GeneralConfigPartitionFinishReq;
+using GeneralConfigPartitionStartReq = Calrebex.Module.ProtocolServer.WiFiCom.GeneralConfigPartitionStartReq;
 
 namespace Calrebex.AuthCollection.Auth.AuthBLL
 {
