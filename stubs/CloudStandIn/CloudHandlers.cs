@@ -148,7 +148,10 @@ namespace Calrebex.Stubs.Cloud
         /// <summary>Checks an issued authorization and counts it as validated.</summary>
         private JToken Validate(JObject q, string v)
         {
-            JObject auth = AuthOf((string)q["uuid"]);
+            // Zigbee/PLC modules are checked with their MAC as the uuid: then the latest authorization of that MAC counts.
+            JObject auth = Auths.FirstOrDefault(a => (string)a["uuid"] == (string)q["uuid"])
+                ?? Auths.LastOrDefault(a => (string)a["mac"] == Mac(q["uuid"]) && (string.IsNullOrEmpty((string)q["tokenId"]) || (string)a["tokenId"] == (string)q["tokenId"]))
+                ?? throw new Refusal("uuid_not_exist");
             bool same = (string)auth["accessKey"] == (string)q["accessKey"]
                 && (string.IsNullOrEmpty((string)q["tokenId"]) || (string)q["tokenId"] == (string)auth["tokenId"])
                 && (string.IsNullOrEmpty((string)q["mac"]) || Mac(q["mac"]) == (string)auth["mac"]);
