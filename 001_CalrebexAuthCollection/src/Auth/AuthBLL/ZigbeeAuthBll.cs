@@ -460,6 +460,7 @@ namespace Calrebex.AuthCollection.Auth.AuthBLL
                     // the same encoding, so the downloaded bytes are sent back unchanged.
                     CountryCodeV2 = Encoding.Default.GetString(buffer.ToArray());
                 }
+                response.Close();
             }
             else
             {
