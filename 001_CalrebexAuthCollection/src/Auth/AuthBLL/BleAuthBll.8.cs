@@ -4,13 +4,11 @@ using Calrebex.Module.ProtocolServer.BleCom;
 using Newtonsoft.Json;
 using Calrebex.AuthCollection.Model;
 using Calrebex.Module.ProtocolServer;
-using Calrebex.AuthCollection.Package;
 using ElleLin;
 using System.Security.Cryptography;
 using Calrebex.AuthCollection.Code;
 using Calrebex.AuthCollection.Helper;
 using System.Net.NetworkInformation;
-using static Calrebex.AuthCollection.Enums.EnumCollection;
 using Calrebex.AuthCollection.Enums;
 
 namespace Calrebex.AuthCollection.Auth.AuthBLL

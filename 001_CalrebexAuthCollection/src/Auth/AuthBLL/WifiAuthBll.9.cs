@@ -6,7 +6,6 @@ namespace Calrebex.AuthCollection.Auth.AuthBLL
     using Calrebex.AuthCollection.Auth;
     using Calrebex.AuthCollection.Code;
     using Calrebex.AuthCollection.Enums;
-    using Calrebex.AuthCollection.Extend;
     using Calrebex.AuthCollection.Model;
     using Calrebex.Module.ProtocolServer.WiFiCom;
 
