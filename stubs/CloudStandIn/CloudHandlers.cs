@@ -148,7 +148,7 @@ namespace Calrebex.Stubs.Cloud
         /// <summary>Checks an issued authorization and counts it as validated.</summary>
         private JToken Validate(JObject q, string v)
         {
-            JObject auth = AuthOf((string)q["uuid"]);
+            JObject auth = AuthOfDevice((string)q["uuid"]);
             bool same = (string)auth["accessKey"] == (string)q["accessKey"]
                 && (string.IsNullOrEmpty((string)q["tokenId"]) || (string)q["tokenId"] == (string)auth["tokenId"])
                 && (string.IsNullOrEmpty((string)q["mac"]) || Mac(q["mac"]) == (string)auth["mac"]);
@@ -200,9 +200,7 @@ namespace Calrebex.Stubs.Cloud
         /// <summary>Compares the keys read from the module with those issued for the uuid (or product id + MAC).</summary>
         private JToken KeyCheck(JObject q, string v)
         {
-            string uuid = (string)q["uuid"];
-            JObject auth = Auths.FirstOrDefault(a => (string)a["uuid"] == uuid
-                || (string)Token((string)a["tokenId"])["info"]["productId"] + (string)a["mac"] == uuid) ?? throw new Refusal("uuid_not_exist");
+            JObject auth = AuthOfDevice((string)q["uuid"]);
             foreach (JToken key in q["keys"] ?? new JArray())
             {
                 string expected = ((string)key["type"]).ToLowerInvariant() == "chipsl" ? (string)auth["slPsk"] : (string)auth["pskKey"];
@@ -210,6 +208,16 @@ namespace Calrebex.Stubs.Cloud
             }
             return null;
         }
+
+        /// <summary>
+        /// The authorization a device names by its uuid or, for a module that keeps no uuid, by the token's production id
+        /// (or product id) followed by its MAC: the latest one issued for that MAC.
+        /// </summary>
+        private JObject AuthOfDevice(string uuid) =>
+            Auths.FirstOrDefault(a => (string)a["uuid"] == uuid)
+            ?? Auths.LastOrDefault(a => new[] { "productionId", "productId" }.Select(k => (string)Token((string)a["tokenId"])["info"][k])
+                .Any(p => !string.IsNullOrEmpty(p) && uuid != null && uuid.StartsWith(p) && Mac(uuid.Substring(p.Length)) == (string)a["mac"]))
+            ?? throw new Refusal("uuid_not_exist");
 
         private JToken TokenSnAssign(JObject q, string v)
         {
