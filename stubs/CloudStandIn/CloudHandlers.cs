@@ -275,12 +275,12 @@ namespace Calrebex.Stubs.Cloud
             }
         }
 
-        /// <summary>Marks the held pool record named by the request's fields as used.</summary>
+        /// <summary>Marks the held pool record named by the request's fields (those it sends) as used.</summary>
         private JToken MarkUsed(string pool, JObject q, params string[] fields)
         {
             JObject rec = Data[pool].Children<JObject>().FirstOrDefault(r => r["assignedTo"] != null
                 && ((string)r["assignedTo"] == "sn:" + q["sn"] || (string)r["assignedTo"] == "uuid:" + q["uuid"])
-                && fields.All(f => (string)r[f] == (string)q[f])) ?? throw new Refusal(pool + "_not_assigned");
+                && fields.All(f => string.IsNullOrEmpty((string)q[f]) || (string)r[f] == (string)q[f])) ?? throw new Refusal(pool + "_not_assigned");
             rec["used"] = true;
             return null;
         }

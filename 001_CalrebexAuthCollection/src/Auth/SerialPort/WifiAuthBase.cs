@@ -1286,8 +1286,10 @@ namespace Calrebex.AuthCollection.Auth.SerialPort
 
                     SendAuthProgress(AuthMsgCode.GetHomeKitSuccess, 42);
 
-                    // setHomekitAtokenReq is still empty at this point, because the fetched
-                    // HomeKit data is not copied into it before the read-back.
+                    // The read-back compares the module against the fetched HomeKit data.
+                    var hk = HomeKitInfoResult.result;
+                    setHomekitAtokenReq = new SetHomekitAtokenReq { AccessoryName = hk.accessoryName, Manufacture = hk.manufacture, Model = hk.model, Sn = authInfo.cloudAuthReq.sn, Auuid = hk.auuid, Atoken = hk.atoken,
+                        SetupCode = hk.setupCode, SetupId = hk.setupId, SetupSalt = hk.setupSalt, SetupVerify = hk.setupVerify, ProductData = hk.productData };
                     if (!calrebexWifi.ReadHomekit(setHomekitAtokenReq, out retMsg))
                         return false;
 
