@@ -183,6 +183,7 @@ namespace Calrebex.Stubs
                     break;
                 case 4:
                     ret = state.Store.TryGetValue(key, out string value);
+                    if (key == "localAuthSignMessageResult") ret = LocalSignMatches(state, out value);
                     rsp["value"] = value;
                     break;
                 case 5:
@@ -196,6 +197,17 @@ namespace Calrebex.Stubs
             rsp["ret"] = ret;
             if (!ret) rsp["errMsg"] = "no data for " + key;
             return rsp;
+        }
+
+        /// <summary>
+        /// 本地认证结果: 写入的签名 (local_certificate JSON) 签的是模组自己的 localAuthSignHash
+        /// </summary>
+        private static bool LocalSignMatches(DeviceState state, out string result)
+        {
+            bool ok = state.Store.TryGetValue("localAuthSignMessage", out string message) && state.Store.TryGetValue("localAuthSignHash", out string hash)
+                && (string)JObject.Parse(message)["hash"] == hash;
+            result = ok ? "1" : "0";
+            return ok;
         }
 
         private static bool SetMac(DeviceState state, string mac)

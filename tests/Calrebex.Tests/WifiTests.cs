@@ -121,7 +121,7 @@ namespace Calrebex.Tests
         public void InstructionSteps()
         {
             var auth = new AuthCollection.AuthCollection();
-            auth.AuthProgressEvent += (s, e) => output.WriteLine($"progress {e.Progress} {e.Code} {e.Message}");
+            var sw = System.Diagnostics.Stopwatch.StartNew(); auth.AuthProgressEvent += (s, e) => output.WriteLine($"progress {sw.ElapsedMilliseconds} {e.Progress} {e.Code} {e.Message}");
             using (var link = new ModuleLink("wifi", new DeviceSettings { Capability = "03", Mac = "a0b1c2000010", Store = { ["imei"] = "860000000000010" } }))
             {
                 Assert.True(CalrebexCloudIf.ReportIMEI(new ReportIMEIReq { orderCode = "ORDER-WIFI-INSTR", sn = "SN-I1", imei = "860000000000010" }, "1.0").success);
@@ -132,6 +132,37 @@ namespace Calrebex.Tests
             {
                 var info = Token("tk-wifi-instr", "SN-I2");
                 info.orderCode = "ORDER-WIFI-INSTR";
+                Run(auth.WifiTokenAuth, link, info, out _, out _);
+                Run(auth.WifiTokenSecondCheck, link, info, out _, out _);
+            }
+        }
+
+        /// <summary>A token like tk-wifi with these instructions (code, extConfig), registered with the cloud stand-in.</summary>
+        private AuthInfoModel NewToken(string id, string sn, params (string code, string ext)[] instructions)
+        {
+            var token = (JObject)fixture.Cloud.Data["tokens"].First(t => (string)t["info"]["id"] == "tk-wifi").DeepClone();
+            token["info"]["id"] = id;
+            token["info"]["instructions"] = new JArray(instructions.Select(i => i.code));
+            token["info"]["instructionsV2"] = new JArray(instructions.Select(i => new JObject { ["code"] = i.code, ["extConfig"] = i.ext }));
+            fixture.Cloud.SetToken(token, "ORDER-" + id);
+            return Token(id, sn);
+        }
+
+        [Fact]
+        public void TokenInstructionStepsV2()
+        {
+            var auth = new AuthCollection.AuthCollection();
+            var sw = System.Diagnostics.Stopwatch.StartNew(); auth.AuthProgressEvent += (s, e) => output.WriteLine($"progress {sw.ElapsedMilliseconds} {e.Progress} {e.Code} {e.Message}");
+            string dns = new JObject { ["private_cloud_dns_config"] = fixture.Cloud.Data["registerCenter"].ToString(Newtonsoft.Json.Formatting.None) }.ToString();
+            var info = NewToken("tk-wifi-v2", "", ("matter", ""), ("sweeper_local_auth_sign", ""), ("lock_boot_pic", ""), ("ffs_token", ""),
+                ("tyabi9jap4", dns), ("tyabimydvc", "{\"mode\":1}"));
+            var settings = new DeviceSettings
+            {
+                Capability = "03005000", Mac = "a0b1c2000020",
+                Store = { ["publicKeyMatter"] = "{\"publicKeyMatter\":\"04matterkey\",\"crc32PublicKeyMatter\":1}", ["localAuthSignHash"] = "0011223344" }
+            };
+            using (var link = new ModuleLink("wifi", settings))
+            {
                 Run(auth.WifiTokenAuth, link, info, out _, out _);
                 Run(auth.WifiTokenSecondCheck, link, info, out _, out _);
             }
