@@ -20,7 +20,7 @@ namespace Calrebex.Stubs
         /// <summary>固件名 / 版本 (固件指纹)</summary>
         public string FirmName { get; set; } = "standin_wifi";
         public string FirmVer { get; set; } = "1.0.0";
-        /// <summary>芯片</summary>
+        /// <summary>芯片 (报芯片的协议用)</summary>
         public string Chip { get; set; } = "BK7231N";
         /// <summary>进入产测时回的能力字节 (十六进制)</summary>
         public string Capability { get; set; } = "00";
@@ -36,7 +36,7 @@ namespace Calrebex.Stubs
         /// <summary>模组读配置时带出的其余字段 (check_pin 等)</summary>
         public JObject Config { get; set; } = new JObject();
         /// <summary>模组生来就有的键值 (imei, 它自己生成的公钥 ...), 按键名</summary>
-        public Dictionary<string, string> Store { get; set; } = new Dictionary<string, string>();
+        public Dictionary<string, string> Store { get; set; } = new Dictionary<string, string> { ["imei"] = "860000000000001" };
     }
 
     /// <summary>

@@ -182,8 +182,8 @@ namespace Calrebex.Stubs
                     state.Store.Remove(key + ":partition");
                     break;
                 case 4:
-                    ret = state.Store.TryGetValue(key, out string value);
-                    if (key == "localAuthSignMessageResult") ret = LocalSignMatches(state, out value);
+                    string value = Own(state, key);
+                    ret = value != null || state.Store.TryGetValue(key, out value);
                     rsp["value"] = value;
                     break;
                 case 5:
@@ -200,14 +200,23 @@ namespace Calrebex.Stubs
         }
 
         /// <summary>
-        /// 本地认证结果: 写入的签名 (local_certificate JSON) 签的是模组自己的 localAuthSignHash
+        /// 模组自己生成的值 (程序只读): 由它的 uuid、MAC 和芯片 id 算出
         /// </summary>
-        private static bool LocalSignMatches(DeviceState state, out string result)
+        private static string Own(DeviceState state, string key)
         {
-            bool ok = state.Store.TryGetValue("localAuthSignMessage", out string message) && state.Store.TryGetValue("localAuthSignHash", out string hash)
-                && (string)JObject.Parse(message)["hash"] == hash;
-            result = ok ? "1" : "0";
-            return ok;
+            string seed = state.Uuid + state.Mac + state.Settings.ChipId;
+            switch (key)
+            {
+                case "localAuthSignHash":
+                    return DeviceState.Crc32("sign" + seed).ToString("x8");
+                case "localAuthSignMessageResult":
+                    return state.Store.ContainsKey("localAuthSignMessage") ? "1" : null;
+                case "publicKeyMatter":
+                case "publicKeyMtls":
+                    string pub = DeviceState.Crc32(key + seed).ToString("x8") + DeviceState.Crc32(seed + key).ToString("x8");
+                    return new JObject { [key] = pub, ["crc32" + char.ToUpper(key[0]) + key.Substring(1)] = DeviceState.Crc32(pub) }.ToString(Newtonsoft.Json.Formatting.None);
+            }
+            return null;
         }
 
         private static bool SetMac(DeviceState state, string mac)
