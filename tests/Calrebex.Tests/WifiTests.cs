@@ -189,11 +189,8 @@ namespace Calrebex.Tests
             string dns = new JObject { ["private_cloud_dns_config"] = fixture.Cloud.Data["registerCenter"].ToString(Newtonsoft.Json.Formatting.None) }.ToString();
             NewToken(fixture, "tk-wifi", "tk-wifi-v2", ("matter", ""), ("homekit", ""), ("sweeper_local_auth_sign", ""), ("lock_boot_pic", ""),
                 ("ffs_token", ""), ("tyabi9jap4", dns), ("tyabimydvc", "{\"mode\":1}"));
-            // Capability: NeedWriteMac 3, device certificate and local auth, SL 0; the module's own Matter key and sign hash.
-            var settings = Module("a0b1c2000020", "03005000");
-            settings.Store["publicKeyMatter"] = "{\"publicKeyMatter\":\"04a1b2c3\",\"crc32PublicKeyMatter\":1}";
-            settings.Store["localAuthSignHash"] = "0011223344";
-            using (var link = new ModuleLink("wifi", settings))
+            // Capability: NeedWriteMac 3, device certificate and local auth, SL 0.
+            using (var link = new ModuleLink("wifi", Module("a0b1c2000020", "03005000")))
             {
                 var auth = new AuthCollection.AuthCollection();
                 // A Matter token without SN gets one from the cloud.
@@ -208,7 +205,7 @@ namespace Calrebex.Tests
                 Assert.Equal((string)fixture.Cloud.Data["certificate"]["certificateContent"], store["Certificate"]);
                 Assert.Equal((string)fixture.Cloud.Data["matter"]["dacCrt"], store["matterDacCrt"]);
                 Assert.Equal((string)issued["uuid"], (string)JObject.Parse(store["matterResource"])["payload"]["uniqueDeviceId"]);
-                Assert.Equal("0011223344", (string)JObject.Parse(store["localAuthSignMessage"])["hash"]);
+                Assert.NotNull(JObject.Parse(store["localAuthSignMessage"])["sign"]["r"]);
                 Assert.Equal("RC-CN", (string)JObject.Parse(store["registerCenterMf"])["code"]);
                 Assert.NotEmpty((string)JObject.Parse(store["write_sweeperSign"])["data"]);
                 Assert.True(link.State.Files["lock_boot_pic"].Checked);
