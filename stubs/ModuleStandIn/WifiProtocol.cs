@@ -86,6 +86,8 @@ namespace Calrebex.Stubs
                     else
                     {
                         state.CountryCodeV2 = Text(frame);
+                        // 功率表为令牌的国家码生成, 带着该国家码; 模组按它设国家码 (读国家码时回它)
+                        if (req["countryCode"] != null) state.CountryCode = (string)req["countryCode"];
                         yield return ReplyJson(frame, new { ret = req.Count > 0 });
                     }
                     break;

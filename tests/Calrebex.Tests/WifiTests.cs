@@ -54,13 +54,14 @@ namespace Calrebex.Tests
         }
 
         /// <summary>A token like <paramref name="like"/> with these instructions (code, extConfig), and its order ORDER-id.</summary>
-        internal static void NewToken(CloudFixture fixture, string like, string id, params (string code, string ext)[] instructions)
+        internal static JObject NewToken(CloudFixture fixture, string like, string id, params (string code, string ext)[] instructions)
         {
             var token = (JObject)fixture.Cloud.Data["tokens"].First(t => (string)t["info"]["id"] == like).DeepClone();
             token["info"]["id"] = id;
             token["info"]["instructions"] = new JArray(instructions.Select(i => i.code));
             token["info"]["instructionsV2"] = new JArray(instructions.Select(i => new JObject { ["code"] = i.code, ["extConfig"] = i.ext }));
             fixture.Cloud.SetToken(token, "ORDER-" + id);
+            return token;
         }
 
         /// <summary>The authorization the cloud issued last for this MAC.</summary>

@@ -1133,7 +1133,9 @@ namespace Calrebex.AuthCollection.Auth.SerialPort
                     }
                     SendAuthProgress(AuthMsgCode.GetHomeKitSuccess, 42);
 
-                    var homekitWriteReq = new SetHomekitAtokenReq();
+                    var hk = homekitinfo.result;
+                    var homekitWriteReq = new SetHomekitAtokenReq { AccessoryName = hk.accessoryName, Manufacture = hk.manufacture, Model = hk.model, Sn = authInfo.cloudAuthReq.sn, Auuid = hk.auuid, Atoken = hk.atoken,
+                        SetupCode = hk.setupCode, SetupId = hk.setupId, SetupSalt = hk.setupSalt, SetupVerify = hk.setupVerify, ProductData = hk.productData };
                     if (!bll.ReadHomekit(homekitWriteReq, out retMsg))
                     {
                         return false;
