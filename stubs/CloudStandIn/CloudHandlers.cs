@@ -142,7 +142,16 @@ namespace Calrebex.Stubs.Cloud
                 tokenId = (string)Data["orders"].Children<JObject>().FirstOrDefault(o => o["records"].Any(r => (string)r["sn"] == (string)q["sn"]))?["tokenId"]
                     ?? throw new Refusal("order_not_exist");
             }
-            return Issue(Token(tokenId), q);
+            JToken auth = Issue(Token(tokenId), q);
+            // The SN's record of the work order holds the MAC authorized for it (QueryMacSN by SN finds it).
+            JObject order = Data["orders"].Children<JObject>().FirstOrDefault(o => (string)o["tokenId"] == tokenId);
+            if (order != null && !string.IsNullOrEmpty((string)q["sn"]))
+            {
+                JObject rec = Record(order, (string)q["sn"]);
+                rec["mac"] = auth["mac"] + "," + rec["macMap"]["private_mac"][0];
+                rec["macMap"]["public_mac"] = new JArray(auth["mac"]);
+            }
+            return auth;
         }
 
         /// <summary>Checks an issued authorization and counts it as validated.</summary>

@@ -35,6 +35,8 @@ namespace Calrebex.Stubs
         public bool RfCalibrated { get; set; } = true;
         /// <summary>模组读配置时带出的其余字段 (check_pin 等)</summary>
         public JObject Config { get; set; } = new JObject();
+        /// <summary>进入产测时回的能力 (JSON 协议的模组, 如 Linux: homekitType, writePskKey ...)</summary>
+        public JObject TestMode { get; set; } = new JObject();
         /// <summary>模组生来就有的键值 (imei, 它自己生成的公钥 ...), 按键名</summary>
         public Dictionary<string, string> Store { get; set; } = new Dictionary<string, string> { ["imei"] = "860000000000001" };
     }
