@@ -157,7 +157,7 @@ namespace Calrebex.Stubs.Cloud
         /// <summary>Checks an issued authorization and counts it as validated.</summary>
         private JToken Validate(JObject q, string v)
         {
-            JObject auth = AuthOf((string)q["uuid"]);
+            JObject auth = AuthOfDevice((string)q["uuid"]);
             bool same = (string)auth["accessKey"] == (string)q["accessKey"]
                 && (string.IsNullOrEmpty((string)q["tokenId"]) || (string)q["tokenId"] == (string)auth["tokenId"])
                 && (string.IsNullOrEmpty((string)q["mac"]) || Mac(q["mac"]) == (string)auth["mac"]);
@@ -209,9 +209,7 @@ namespace Calrebex.Stubs.Cloud
         /// <summary>Compares the keys read from the module with those issued for the uuid (or product id + MAC).</summary>
         private JToken KeyCheck(JObject q, string v)
         {
-            string uuid = (string)q["uuid"];
-            JObject auth = Auths.FirstOrDefault(a => (string)a["uuid"] == uuid
-                || (string)Token((string)a["tokenId"])["info"]["productId"] + (string)a["mac"] == uuid) ?? throw new Refusal("uuid_not_exist");
+            JObject auth = AuthOfDevice((string)q["uuid"]);
             foreach (JToken key in q["keys"] ?? new JArray())
             {
                 string expected = ((string)key["type"]).ToLowerInvariant() == "chipsl" ? (string)auth["slPsk"] : (string)auth["pskKey"];
@@ -219,6 +217,16 @@ namespace Calrebex.Stubs.Cloud
             }
             return null;
         }
+
+        /// <summary>
+        /// The authorization a device names by its uuid or, for a module that keeps no uuid, by the token's production id
+        /// (or product id) followed by its MAC: the latest one issued for that MAC.
+        /// </summary>
+        private JObject AuthOfDevice(string uuid) =>
+            Auths.FirstOrDefault(a => (string)a["uuid"] == uuid)
+            ?? Auths.LastOrDefault(a => new[] { "productionId", "productId" }.Select(k => (string)Token((string)a["tokenId"])["info"][k])
+                .Any(p => !string.IsNullOrEmpty(p) && uuid != null && uuid.StartsWith(p) && Mac(uuid.Substring(p.Length)) == (string)a["mac"]))
+            ?? throw new Refusal("uuid_not_exist");
 
         private JToken TokenSnAssign(JObject q, string v)
         {
@@ -276,12 +284,12 @@ namespace Calrebex.Stubs.Cloud
             }
         }
 
-        /// <summary>Marks the held pool record named by the request's fields as used.</summary>
+        /// <summary>Marks the held pool record named by the request's fields (those it sends) as used.</summary>
         private JToken MarkUsed(string pool, JObject q, params string[] fields)
         {
             JObject rec = Data[pool].Children<JObject>().FirstOrDefault(r => r["assignedTo"] != null
                 && ((string)r["assignedTo"] == "sn:" + q["sn"] || (string)r["assignedTo"] == "uuid:" + q["uuid"])
-                && fields.All(f => (string)r[f] == (string)q[f])) ?? throw new Refusal(pool + "_not_assigned");
+                && fields.All(f => string.IsNullOrEmpty((string)q[f]) || (string)r[f] == (string)q[f])) ?? throw new Refusal(pool + "_not_assigned");
             rec["used"] = true;
             return null;
         }

@@ -4,10 +4,8 @@ using System.Linq;
 using System.Threading;
 using Newtonsoft.Json;
 using Calrebex.AuthCollection.Auth.AuthBLL;
-using Calrebex.AuthCollection.Base;
 using Calrebex.AuthCollection.Code;
 using Calrebex.AuthCollection.Enums;
-using Calrebex.AuthCollection.Flow;
 using Calrebex.AuthCollection.Helper;
 using Calrebex.AuthCollection.Model;
 using Calrebex.AuthCollection.Model.CloudModel;
@@ -1288,8 +1286,10 @@ namespace Calrebex.AuthCollection.Auth.SerialPort
 
                     SendAuthProgress(AuthMsgCode.GetHomeKitSuccess, 42);
 
-                    // setHomekitAtokenReq is still empty at this point, because the fetched
-                    // HomeKit data is not copied into it before the read-back.
+                    // The read-back compares the module against the fetched HomeKit data.
+                    var hk = HomeKitInfoResult.result;
+                    setHomekitAtokenReq = new SetHomekitAtokenReq { AccessoryName = hk.accessoryName, Manufacture = hk.manufacture, Model = hk.model, Sn = authInfo.cloudAuthReq.sn, Auuid = hk.auuid, Atoken = hk.atoken,
+                        SetupCode = hk.setupCode, SetupId = hk.setupId, SetupSalt = hk.setupSalt, SetupVerify = hk.setupVerify, ProductData = hk.productData };
                     if (!calrebexWifi.ReadHomekit(setHomekitAtokenReq, out retMsg))
                         return false;
 
