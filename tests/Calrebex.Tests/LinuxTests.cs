@@ -212,3 +212,179 @@ namespace Calrebex.Tests
         }
     }
 }
+
+namespace Calrebex.Tests
+{
+    using System.Net;
+    using System.Net.Sockets;
+    using Calrebex.AuthCollection.Event;
+    using Calrebex.Model;
+    using Calrebex.Util;
+    using static LinuxSerialTests;
+
+    /// <summary>Linux modules over TCP (LinuxAuth_TCP, LinuxTokenAuth_TCP, Authorize.AuthWithTCP) and over 4G (Linux4GAuth_TCP, Linux4GTokenAuth_TCP).</summary>
+    [Collection("cloud")]
+    public class LinuxTcpTests
+    {
+        private readonly CloudStandIn cloud;
+
+        public LinuxTcpTests(CloudFixture fixture)
+        {
+            cloud = fixture.Cloud;
+            Assert.True(CalrebexCloudIf.UserLogin(new UserLoginReqParas { username = "your_userName", password = "your_password" }, "1.0").success);
+        }
+
+        /// <summary>The caller's 4G link: every frame goes to the module stand-in over this connection and its reply frame comes back.</summary>
+        private static Fun<Linux4GEventArgs, BasicFrame> Carrier(TcpClient client) => e =>
+        {
+            var stream = client.GetStream();
+            byte[] send = e.frame_send.ConvertFrameToBytes().ToArray(), chunk = new byte[4096];
+            stream.Write(send, 0, send.Length);
+            var received = new List<byte>();
+            for (int n; (n = stream.Read(chunk, 0, chunk.Length)) > 0;)
+            {
+                received.AddRange(chunk.Take(n));
+                if ((CommunicationHelper.ExtractFrame(received.ToArray(), new BasicFrame { Header = e.frame_send.Header }, out BasicFrame reply, out _) & ExtractResult.Over) != 0)
+                    return reply;
+            }
+            return null;
+        };
+
+        [Fact]
+        public void OrderAuthOverTcpAndItsSecondCheck()
+        {
+            string tokenId = Token(cloud, "tk-linux-tcp-order", new { instructions = new[] { "country_code" } });
+            var info = Info(tokenId, true, "LXT-0001");
+            var collection = new AuthCollection.AuthCollection();
+            AuthDataRsp data = null;
+            collection.AuthDataEvent += (s, e) => data = e.AuthDataRsp;
+            using (var link = ModuleLink.OverTcp("linux", Module()))
+            {
+                Assert.True(collection.LinuxAuth_TCP("127.0.0.1", link.Port, info, out var retMsg, out int amount), retMsg?.MessageDetail);
+                Assert.Equal(1, amount);
+                JObject auth = AuthOf(cloud, data.Uuid);
+                Assert.Equal((string)auth["mac"], data.Mac);
+                Assert.Equal(data.Mac, link.State.Mac);
+                Assert.Equal((string)auth["accessKey"], (string)link.State.Config["authKey"]);
+
+                Assert.True(collection.LinuxSecondCheck_TCP("127.0.0.1", link.Port, info, out retMsg, out amount), retMsg?.MessageDetail);
+                Assert.Equal(1, amount);
+            }
+        }
+
+        [Fact]
+        public void TokenAuthOver4GThroughTheCallersHandlerAndItsSecondCheck()
+        {
+            string tokenId = Token(cloud, "tk-linux-4g-token", new { instructions = new[] { "country_code" } });
+            var collection = new AuthCollection.AuthCollection();
+            AuthDataRsp data = null;
+            collection.AuthDataEvent += (s, e) => data = e.AuthDataRsp;
+            using (var link = ModuleLink.OverTcp("linux", Module()))
+            using (var client = new TcpClient("127.0.0.1", link.Port))
+            {
+                var info = Info(tokenId, false);
+                info.Linux4GHandler = Carrier(client);
+                Assert.True(collection.Linux4GTokenAuth_TCP("127.0.0.1", link.Port, info, out var retMsg, out int amount), retMsg?.MessageDetail);
+                Assert.Equal(1, amount);
+                JObject auth = AuthOf(cloud, data.Uuid);
+                Assert.Equal(data.Mac, link.State.Mac);
+                Assert.Equal((string)auth["accessKey"], (string)link.State.Config["authKey"]);
+                Assert.Equal("CN", link.State.CountryCode);
+
+                Assert.True(collection.Linux4GTokenSecondCheck_TCP("127.0.0.1", link.Port, info, out retMsg, out amount), retMsg?.MessageDetail);
+                Assert.Equal(1, amount);
+            }
+        }
+
+        [Fact]
+        public void OrderAuthOver4GAndTheSecondCheckTakesTheMacOfTheSnFromTheCloud()
+        {
+            string tokenId = Token(cloud, "tk-linux-4g-order", new
+            {
+                instructions = new[] { "country_code", "firmware_config", "boot_pic", "homekit", "matter" },
+                instructionsV2 = new[] { new { code = "tyabijcj5y", extConfig = "YmF0dGVyeQ==" }, new { code = "tyabi3amjj", extConfig = "http://127.0.0.1/4g" } },
+                firmwareConfigUrl = "lock_file.bin",
+                bootPictureUrl = "boot_pic.bin"
+            });
+            AddHomeKit(cloud);
+            using (var link = ModuleLink.OverTcp("linux", Module(new { homekitType = "2", writePskKey = true, writeFirmwareKey = "1", localAuthSign = true })))
+            using (var client = new TcpClient("127.0.0.1", link.Port))
+            {
+                var info = Info(tokenId, true, "LX4-0001");
+                info.Linux4GHandler = Carrier(client);
+                var collection = new AuthCollection.AuthCollection();
+                Assert.True(collection.Linux4GAuth_TCP("127.0.0.1", link.Port, info, out var retMsg, out int amount), retMsg?.MessageDetail);
+                Assert.Equal(1, amount);
+                var store = link.State.Store;
+                Assert.Equal(info.m_tokenInfo.result.firmwareKey, store["firmwareKey"]);
+                Assert.Equal("YmF0dGVyeQ==", store["batteryCurveInformation"]);
+                Assert.Equal("http://127.0.0.1/4g", store["urlAndConfig"]);
+                Assert.All(new[] { "oem", "bootpicture", "homekit" }, f => Assert.True(link.State.Files[f].Checked, f));
+                Assert.Equal("LX4-0001", (string)JObject.Parse(store["homekit"])["sn"]);
+                Assert.Contains("\"discriminator\"", store["matterResource"]);
+                Assert.Contains("\"sign\"", store["localAuthSignMessage"]);
+                link.State.Mac = "000000000000";
+                Assert.True(collection.Linux4GSecondCheck_TCP("127.0.0.1", link.Port, info, out retMsg, out amount), retMsg?.MessageDetail);
+                Assert.Equal(1, amount);
+            }
+        }
+
+        [Fact]
+        public void TokenAuthOverTcpFromABoundLocalAddressAndAuthorizeAuthWithTcp()
+        {
+            string tokenId = Token(cloud, "tk-linux-tcp-token", new { countryCode = "", instructions = new[] { "boot_pic", "matter" }, bootPictureUrl = "boot_pic.bin" });
+            using (var link = ModuleLink.OverTcp("linux", Module()))
+            {
+                var info = Info(tokenId, false);
+                info.LocalHostName = "127.0.0.1";
+                var collection = new AuthCollection.AuthCollection();
+                Assert.True(collection.LinuxTokenAuth_TCP("127.0.0.1", link.Port, info, out var retMsg, out int amount), retMsg?.MessageDetail);
+                Assert.Equal(1, amount);
+                Assert.True(link.State.Files["bootpicture"].Checked);
+                Assert.StartsWith("-----BEGIN CERTIFICATE-----", link.State.Store["matterPaiCrt"]);
+                Assert.True(collection.LinuxTokenSecondCheck_TCP("127.0.0.1", link.Port, info, out retMsg, out amount), retMsg?.MessageDetail);
+            }
+            string orderToken = Token(cloud, "tk-linux-tcp-authorize", new { countryCode = "" });
+            using (var link = ModuleLink.OverTcp("linux", Module()))
+            {
+                var authorize = new Authorize();
+                var progress = new List<int>();
+                authorize.AuthProgressEvent += (s, e) => progress.Add(e.Code);
+                Assert.True(authorize.AuthWithTCP("127.0.0.1", link.Port, Info(orderToken, true, "LXT-0002"), out var retMsg, out int amount), retMsg?.MessageDetail);
+                Assert.Equal(1, amount);
+                Assert.Equal(CommonMsgCode.AuthOK, progress.Last());
+                Assert.NotNull(AuthOf(cloud, (string)link.State.Config["uuid"]));
+            }
+        }
+
+        [Fact]
+        public void RefusesAMissingHostOrPortAndReportsAModuleThatDoesNotAnswer()
+        {
+            var collection = new AuthCollection.AuthCollection();
+            string tokenId = Token(cloud, "tk-linux-tcp-refused");
+            Assert.False(collection.LinuxTokenAuth_TCP("", 8090, Info(tokenId, false), out var retMsg, out _));
+            Assert.Equal(CommonMsgCode.NoTcpHostOrPort, retMsg.Code);
+            Assert.False(collection.Linux4GTokenAuth_TCP("127.0.0.1", 70000, Info(tokenId, false), out retMsg, out _));
+            Assert.Equal(CommonMsgCode.NoTcpHostOrPort, retMsg.Code);
+
+            var silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            try
+            {
+                var info = Info(tokenId, false);
+                info.authConfig.LinuxConfig.EnterTestConfig = new EnterTestConfig { sendRetryTimes = 2, receiveRetryTimes = 2, receiveRetryInterval = 50 };
+                Assert.False(collection.LinuxTokenAuth_TCP("127.0.0.1", ((IPEndPoint)silent.LocalEndpoint).Port, info, out retMsg, out _));
+                Assert.Equal(AuthMsgCode.EnterTestModeFail, retMsg.Code);
+                // 4G without the caller's handler: no frame reaches a module
+                Assert.False(collection.Linux4GTokenAuth_TCP("127.0.0.1", 1, info, out retMsg, out _));
+                Assert.Equal(AuthMsgCode.EnterTestModeFail, retMsg.Code);
+            }
+            finally
+            {
+                silent.Stop();
+            }
+            Assert.False(collection.LinuxAuth_TCP("127.0.0.1", ((IPEndPoint)silent.LocalEndpoint).Port, Info(tokenId, true, "LXT-0003"), out retMsg, out _));
+            Assert.Equal(-1, retMsg.Code);
+        }
+    }
+}
