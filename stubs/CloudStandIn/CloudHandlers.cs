@@ -272,7 +272,7 @@ namespace Calrebex.Stubs.Cloud
         {
             JObject rec = Data[pool].Children<JObject>().FirstOrDefault(r => r["assignedTo"] != null
                 && ((string)r["assignedTo"] == "sn:" + q["sn"] || (string)r["assignedTo"] == "uuid:" + q["uuid"])
-                && fields.All(f => (string)r[f] == (string)q[f])) ?? throw new Refusal(pool + "_not_assigned");
+                && fields.All(f => string.IsNullOrEmpty((string)q[f]) || (string)r[f] == (string)q[f])) ?? throw new Refusal(pool + "_not_assigned");
             rec["used"] = true;
             return null;
         }
