@@ -36,7 +36,7 @@ namespace Calrebex.Stubs
         /// <summary>
         /// 答复一帧 BLE 帧; 不认识的指令为 null
         /// </summary>
-        public BasicFrame AnswerFrame(BasicFrame frame, DeviceState state)
+        public virtual BasicFrame AnswerFrame(BasicFrame frame, DeviceState state)
         {
             var req = Json(frame);
             byte[] capability = (state.Settings.Capability ?? "").ConvertHexStringToByte();
