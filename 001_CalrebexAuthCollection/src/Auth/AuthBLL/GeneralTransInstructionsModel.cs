@@ -1,14 +1,3 @@
-using Calrebex.AuthCollection.API;
-using Calrebex.AuthCollection.Config.ViewModelClass;
-using Calrebex.AuthCollection.Enums;
-using Newtonsoft.Json.Linq;
-using Newtonsoft.Json;
-using Calrebex.AuthCollection.Extend;
-using Calrebex.AuthCollection.Code;
-using Calrebex.Module.ProtocolServer.WiFiCom;
-using ElleLin;
-using Calrebex.AuthCollection.Model;
-
 namespace Calrebex.AuthCollection.Auth.AuthBLL
 {
     /// <summary>
