@@ -569,10 +569,10 @@ namespace Calrebex.AuthCollection.Auth.AuthBLL
                     rspParas.result.crc32CertificateContent = result.result.crc32CertificateContent;
                     rspParas.result.crc32PrivateKey = result.result.crc32PrivateKey;
 
-                    if (rspParas.result.structMac != null)
+                    if (result.result.structMac != null)
                     {
                         rspParas.result.structMac = new List<MacAuthModel>();
-                        foreach (var item in rspParas.result.structMac)
+                        foreach (var item in result.result.structMac)
                         {
                             MacAuthModel macAuthModel = new MacAuthModel();
                             macAuthModel.authMac = item.authMac;
