@@ -72,7 +72,8 @@ namespace Calrebex.Stubs.Cloud
             ["s.pt.dev.telecom.support.by.ordercode"] = (q, v) => Has(OrderToken(new JObject { ["orderCode"] = q["OrderCode"] }), "telecom_direct_connect"),
             ["CheckAuthEnforceability"] = CheckAuthEnforceability,
             ["m.pms.tool.token.rule.get"] = (q, v) => null,
-            ["GetProductionInfoDetail"] = (q, v) => null,
+            ["GetProductionInfoDetail"] = GetProductionInfoDetail,
+            ["GetSdkVersion"] = GetSdkVersion,
         };
 
         private JToken UserLogin(JObject q, string v)
