@@ -2,7 +2,7 @@
 # Runs the demo (002) as a user does, with the stand-ins it needs in place of the cloud and the module:
 # builds it, starts the cloud stand-in (stubs/CloudStandIn) on a free 127.0.0.1 port, links COM5 in the demo's working
 # directory to the Wi-Fi module stand-in (stubs/module-link.sh: socat pty pair + stubs/ModuleStandIn), runs the demo with
-# Mono (the pty shim preloaded, under xvfb-run, at most RUN_DEMO_TIMEOUT seconds), and stops the stand-ins when it ends.
+# Mono (the pty shim preloaded; at most RUN_DEMO_TIMEOUT seconds), and stops the stand-ins when it ends.
 #   stubs/run-demo.sh            RUN_DEMO_NO_BUILD=1 skips the build (the tests use what `dotnet test` built)
 set -euo pipefail
 here="$(cd "$(dirname "$0")" && pwd)"
@@ -33,4 +33,4 @@ url="$(sed -n 's/.*listening on //p' "$log/cloud.log")"
 
 preload="$("$here/module-link.sh" start "$demo" COM5 | sed -n 's/^LD_PRELOAD=//p')"
 cd "$demo"
-CALREBEX_CLOUD_URL="$url" xvfb-run -a timeout "${RUN_DEMO_TIMEOUT:-300}" env LD_PRELOAD="$preload" mono Calrebex.AuthCollection.Demo.exe
+CALREBEX_CLOUD_URL="$url" LD_PRELOAD="$preload" timeout "${RUN_DEMO_TIMEOUT:-300}" mono Calrebex.AuthCollection.Demo.exe
