@@ -149,7 +149,9 @@ namespace Calrebex.Stubs.Cloud
         /// <summary>Checks an issued authorization and counts it as validated.</summary>
         private JToken Validate(JObject q, string v)
         {
-            JObject auth = AuthOfDevice((string)q["uuid"]);
+            // Zigbee/PLC modules send their MAC as the uuid: then the latest authorization of that MAC for the token counts.
+            JObject auth = Auths.LastOrDefault(a => (string)a["mac"] == Mac(q["uuid"]) && (string.IsNullOrEmpty((string)q["tokenId"]) || (string)a["tokenId"] == (string)q["tokenId"]))
+                ?? AuthOfDevice((string)q["uuid"]);
             bool same = (string)auth["accessKey"] == (string)q["accessKey"]
                 && (string.IsNullOrEmpty((string)q["tokenId"]) || (string)q["tokenId"] == (string)auth["tokenId"])
                 && (string.IsNullOrEmpty((string)q["mac"]) || Mac(q["mac"]) == (string)auth["mac"]);
