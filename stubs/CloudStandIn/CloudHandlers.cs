@@ -144,11 +144,12 @@ namespace Calrebex.Stubs.Cloud
                     ?? throw new Refusal("order_not_exist");
             }
             JToken auth = Issue(Token(tokenId), q);
-            // The SN's record of the work order holds the MAC authorized for it (QueryMacSN by SN finds it).
+            // The SN's record of the work order holds the MAC authorized for it (QueryMacSN by SN finds it),
+            // unless the MAC was one of the record's own.
             JObject order = Data["orders"].Children<JObject>().FirstOrDefault(o => (string)o["tokenId"] == tokenId);
-            if (order != null && !string.IsNullOrEmpty((string)q["sn"]))
+            JObject rec = order != null && !string.IsNullOrEmpty((string)q["sn"]) ? Record(order, (string)q["sn"]) : null;
+            if (rec != null && !((string)rec["mac"]).Split(',').Contains((string)auth["mac"]))
             {
-                JObject rec = Record(order, (string)q["sn"]);
                 rec["mac"] = auth["mac"] + "," + rec["macMap"]["private_mac"][0];
                 rec["macMap"]["public_mac"] = new JArray(auth["mac"]);
             }
