@@ -41,8 +41,10 @@ namespace Calrebex.Tests
             var calls = new AuthCall[]
             {
                 c.BluetoothAuth, c.BluetoothTokenAuth, c.BluetoothAuth_Product, c.BluetoothTokenAuth_Product,
+                c.WifiAuth, c.WifiTokenAuth, c.ThreadAuth, c.ThreadTokenAuth,
                 c.PlcAuth, c.PlcTokenAuth, c.ZigbeeAuth, c.ZigbeeTokenAuth, c.LinuxAuth, c.LinuxTokenAuth,
-                c.BlueSecondCheck, c.BlueTokenSecondCheck, c.PlcSecondCheck, c.PlcTokenSecondCheck,
+                c.BlueSecondCheck, c.BlueTokenSecondCheck, c.WifiSecondCheck, c.WifiTokenSecondCheck,
+                c.ThreadSecondCheck, c.ThreadTokenSecondCheck, c.PlcSecondCheck, c.PlcTokenSecondCheck,
                 c.ZigbeeSecondCheck, c.ZigbeeTokenSecondCheck, c.LinuxSecondCheck, c.LinuxTokenSecondCheck,
             };
             foreach (var call in calls)
