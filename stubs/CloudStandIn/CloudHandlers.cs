@@ -72,7 +72,8 @@ namespace Calrebex.Stubs.Cloud
             ["s.pt.dev.telecom.support.by.ordercode"] = (q, v) => Has(OrderToken(new JObject { ["orderCode"] = q["OrderCode"] }), "telecom_direct_connect"),
             ["CheckAuthEnforceability"] = CheckAuthEnforceability,
             ["m.pms.tool.token.rule.get"] = (q, v) => null,
-            ["GetProductionInfoDetail"] = (q, v) => null,
+            ["GetProductionInfoDetail"] = GetProductionInfoDetail,
+            ["GetSdkVersion"] = GetSdkVersion,
         };
 
         private JToken UserLogin(JObject q, string v)
@@ -142,7 +143,17 @@ namespace Calrebex.Stubs.Cloud
                 tokenId = (string)Data["orders"].Children<JObject>().FirstOrDefault(o => o["records"].Any(r => (string)r["sn"] == (string)q["sn"]))?["tokenId"]
                     ?? throw new Refusal("order_not_exist");
             }
-            return Issue(Token(tokenId), q);
+            JToken auth = Issue(Token(tokenId), q);
+            // The SN's record of the work order holds the MAC authorized for it (QueryMacSN by SN finds it),
+            // unless the MAC was one of the record's own.
+            JObject order = Data["orders"].Children<JObject>().FirstOrDefault(o => (string)o["tokenId"] == tokenId);
+            JObject rec = order != null && !string.IsNullOrEmpty((string)q["sn"]) ? Record(order, (string)q["sn"]) : null;
+            if (rec != null && !((string)rec["mac"]).Split(',').Contains((string)auth["mac"]))
+            {
+                rec["mac"] = auth["mac"] + "," + rec["macMap"]["private_mac"][0];
+                rec["macMap"]["public_mac"] = new JArray(auth["mac"]);
+            }
+            return auth;
         }
 
         /// <summary>Checks an issued authorization and counts it as validated.</summary>
