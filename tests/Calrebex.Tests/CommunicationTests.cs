@@ -5,7 +5,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
-using System.Threading.Tasks;
 using Calrebex.Model;
 using Calrebex.Module;
 using Calrebex.Module.ProtocolServer.LinuxCom;
@@ -63,11 +62,13 @@ namespace Calrebex.Tests
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            var task = Task.Run(() => { using (var c = listener.AcceptTcpClient()) peer(c.GetStream()); });
+            // a thread of its own: pool threads can be slow to come while other test classes run
+            var thread = new Thread(() => { using (var c = listener.AcceptTcpClient()) peer(c.GetStream()); }) { IsBackground = true };
+            thread.Start();
             var server = Build(((IPEndPoint)listener.LocalEndpoint).Port);
             try { server.Start(); client(server); }
             finally { server.Stop(); listener.Stop(); }
-            Assert.True(task.Wait(5000));
+            Assert.True(thread.Join(5000));
         }
 
         static int ReadAll(NetworkStream s, int max = int.MaxValue)
