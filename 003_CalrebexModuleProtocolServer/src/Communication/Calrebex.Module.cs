@@ -182,7 +182,7 @@ namespace Calrebex.Module
         public bool SendWaitFrame<TSend, TRecv>(TSend send, TRecv pattern, out TRecv recv, int sendRetryTimes, int receiveRetryTimes, int receiveRetryInterval) where TRecv : new()
         {
             TRecv received = default(TRecv);
-            bool result = SendWait(send, pattern, frame =>
+            bool result = SendWaitMultiFrame(send, pattern, frame =>
             {
                 received = frame;
                 return CommunicationServer.ReceiveControl.Stop;
@@ -195,11 +195,6 @@ namespace Calrebex.Module
         /// 发送 send, 每个与 pattern 相符的帧交给 handler, 由其返回值决定是否继续接收; 次数与间隔同 SendWaitFrame
         /// </summary>
         public bool SendWaitMultiFrame<TSend, TRecv>(TSend send, TRecv pattern, Func<TRecv, CommunicationServer.ReceiveControl> handler, int sendRetryTimes, int receiveRetryTimes, int receiveRetryInterval) where TRecv : new()
-        {
-            return SendWait(send, pattern, handler, sendRetryTimes, receiveRetryTimes, receiveRetryInterval);
-        }
-
-        private bool SendWait<TSend, TRecv>(TSend send, TRecv pattern, Func<TRecv, CommunicationServer.ReceiveControl> handler, int sendRetryTimes, int receiveRetryTimes, int receiveRetryInterval) where TRecv : new()
         {
             if (m_connect == null || !m_connect.IsOpen) return false;
             var sendBytes = send.ConvertFrameToBytes().ToArray();
