@@ -348,16 +348,12 @@ namespace Calrebex.Module
 
         protected override void OpenPort()
         {
-            m_port = new SerialPort
+            var paras = (ComPortParas)GetParas();
+            m_port = new SerialPort(paras.PortName, paras.BaudRate.Value, paras.Parity.Value, paras.DataBits.Value, paras.StopBits.Value)
             {
-                PortName = m_paras.PortName,
-                BaudRate = m_paras.BaudRate ?? 38400,
-                DataBits = m_paras.DataBits ?? 8,
-                Parity = m_paras.Parity ?? Parity.None,
-                StopBits = m_paras.StopBits ?? StopBits.One,
-                ReadBufferSize = m_paras.ReadBufferSize ?? 4096,
-                WriteBufferSize = m_paras.WriteBufferSize ?? 2048,
-                ReadTimeout = m_paras.ReadTimeout ?? 1000
+                ReadBufferSize = paras.ReadBufferSize.Value,
+                WriteBufferSize = paras.WriteBufferSize.Value,
+                ReadTimeout = paras.ReadTimeout.Value
             };
             m_port.Open();
         }
