@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using Calrebex.AuthCollection.Code;
 using Calrebex.AuthCollection.Model;
 using Calrebex.AuthCollection.Auth.AuthBLL;
-using Calrebex.AuthCollection.Code.CalrebexEventCodes;
 using ElleLin;
 using Newtonsoft.Json;
 using Calrebex.AuthCollection.Server;

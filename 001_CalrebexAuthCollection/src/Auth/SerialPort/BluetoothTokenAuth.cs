@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using System.IO.Ports;
 using Calrebex.AuthCollection.Auth.AuthBLL;
 using Calrebex.AuthCollection.Code;
-using Calrebex.AuthCollection.Code.CalrebexEventCodes;
 using Calrebex.AuthCollection.Model;
 
 namespace Calrebex.AuthCollection.Auth.SerialPort

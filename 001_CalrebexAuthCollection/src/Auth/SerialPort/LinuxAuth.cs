@@ -1,6 +1,5 @@
 using Calrebex.AuthCollection.Auth.AuthBLL;
 using Calrebex.AuthCollection.Code;
-using Calrebex.AuthCollection.Code.CalrebexEventCodes;
 using Calrebex.AuthCollection.Model;
 using Calrebex.AuthCollection.Server;
 using Calrebex.Module;
