@@ -63,7 +63,10 @@ namespace Calrebex.AuthCollection.Helper
             return true;
         }
 
-        private static bool Download(string url, string path, out string msg)
+        /// <summary>
+        /// 下载文件, 失败时msg为原因
+        /// </summary>
+        internal static bool Download(string url, string path, out string msg)
         {
             msg = string.Empty;
             try

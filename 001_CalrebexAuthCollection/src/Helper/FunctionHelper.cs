@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
 using Newtonsoft.Json;
 using Calrebex.AuthCollection.Code;
 using Calrebex.AuthCollection.Conf;
@@ -81,27 +80,7 @@ namespace Calrebex.AuthCollection.Helper
         /// </summary>
         public static bool DownloadFile(string url, string md5, string savePath)
         {
-            try
-            {
-                string dir = Path.GetDirectoryName(savePath);
-                if (!string.IsNullOrEmpty(dir) && !Directory.Exists(dir))
-                {
-                    Directory.CreateDirectory(dir);
-                }
-                using (WebClient client = new WebClient())
-                {
-                    client.DownloadFile(url, savePath);
-                }
-                if (md5 == "NONE")
-                {
-                    return true;
-                }
-                return string.Equals(FileHelper.MD5EncryptFile(savePath), md5, StringComparison.OrdinalIgnoreCase);
-            }
-            catch (Exception)
-            {
-                return false;
-            }
+            return md5 == "NONE" ? FileHelper.Download(url, savePath, out _) : FileHelper.UpdataFileAndEqualmd5(url, savePath, md5, out _);
         }
 
         /// <summary>
@@ -109,12 +88,10 @@ namespace Calrebex.AuthCollection.Helper
         /// </summary>
         public static bool DownloadFile(string url, string md5, long size, string folder, string fileName, out string path)
         {
-            path = Path.Combine(AuthBaseInfo.AppDataPath, "calrebex", "AuthSDK", folder, fileName);
-            if (!DownloadFile(url, md5, path))
-            {
-                return false;
-            }
-            return size <= 0 || new FileInfo(path).Length == size;
+            string dir = Path.Combine(AuthBaseInfo.AppDataPath, "calrebex", "AuthSDK", folder);
+            Directory.CreateDirectory(dir);
+            path = Path.Combine(dir, fileName);
+            return DownloadFile(url, md5, path) && (size <= 0 || new FileInfo(path).Length == size);
         }
 
         /// <summary>
