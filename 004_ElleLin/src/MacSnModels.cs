@@ -16,15 +16,11 @@ namespace ElleLin
         public int limit { get; set; }
     }
 
-    public class QueryMacSNReqParas_2 : BaseRequest
+    /// <summary>
+    /// 2.0 版查询，字段同 QueryMacSNReqParas
+    /// </summary>
+    public class QueryMacSNReqParas_2 : QueryMacSNReqParas
     {
-        public string orderCode { get; set; }
-        public string tokenId { get; set; }
-        public string keyType { get; set; }
-        public string key { get; set; }
-        public string printed { get; set; }
-        public int offset { get; set; }
-        public int limit { get; set; }
     }
 
     public class QueryMacSNRspParas : BaseResponse
@@ -32,9 +28,8 @@ namespace ElleLin
         public QueryMacSNResult result { get; set; }
     }
 
-    public class QueryMacSNRspParas_2 : BaseResponse
+    public class QueryMacSNRspParas_2 : QueryMacSNRspParas
     {
-        public QueryMacSNResult result { get; set; }
     }
 
     public class QueryMacSNResult
