@@ -22,7 +22,7 @@ namespace ElleLin
         /// <summary>
         /// 请求超时（毫秒）
         /// </summary>
-        public static int TimeoutMs { get; set; } = 15000;
+        private const int TimeoutMs = 15000;
 
         /// <summary>
         /// 上报给云端的软件版本
