@@ -1,4 +1,3 @@
-using System;
 using GetLOTidRsp = Calrebex.Module.ProtocolServer.BleCom.GetLOTidRsp;
 
 namespace Calrebex.Module.ProtocolServer.WiFiCom
