@@ -126,7 +126,7 @@ namespace Calrebex.Module
         /// </summary>
         public bool Stop()
         {
-            return ConnectEntity == null || ConnectEntity.Close();
+            return ConnectEntity.Close();
         }
 
         public T GetConnectExtensions<T>() where T : class
@@ -196,7 +196,7 @@ namespace Calrebex.Module
         /// </summary>
         public bool SendWaitMultiFrame<TSend, TRecv>(TSend send, TRecv pattern, Func<TRecv, CommunicationServer.ReceiveControl> handler, int sendRetryTimes, int receiveRetryTimes, int receiveRetryInterval) where TRecv : new()
         {
-            if (m_connect == null || !m_connect.IsOpen) return false;
+            if (!m_connect.IsOpen) return false;
             var sendBytes = send.ConvertFrameToBytes().ToArray();
             var buffer = new List<byte>();
             var chunk = new byte[4096];
