@@ -10,6 +10,6 @@ namespace Calrebex.AuthCollection.Model.LinuxAuthModel
         /// <summary>
         /// 返回的值
         /// </summary>
-        public string value;
+        public string value { get; set; }
     }
 }
