@@ -71,7 +71,6 @@ namespace Calrebex.Stubs.Cloud
             ["s.pt.dev.telecom.getTelecomResBySn"] = (q, v) => View(Assign("telecom", "sn:" + q["Sn"])),
             ["s.pt.dev.telecom.support.by.ordercode"] = (q, v) => Has(OrderToken(new JObject { ["orderCode"] = q["OrderCode"] }), "telecom_direct_connect"),
             ["CheckAuthEnforceability"] = CheckAuthEnforceability,
-            ["m.pms.tool.token.rule.get"] = (q, v) => null,
             ["GetProductionInfoDetail"] = GetProductionInfoDetail,
             ["GetSdkVersion"] = GetSdkVersion,
         };
