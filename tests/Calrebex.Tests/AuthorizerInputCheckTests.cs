@@ -1,7 +1,5 @@
-using System.IO;
 using Calrebex.AuthCollection;
 using Calrebex.AuthCollection.Code;
-using Calrebex.AuthCollection.Conf;
 using Calrebex.AuthCollection.Model;
 using ElleLin;
 using Xunit;
@@ -12,10 +10,9 @@ namespace Calrebex.Tests
     /// Every serial and TCP authorizer, reached by name through AuthCollection, checks its input
     /// before it opens a connection, and answers with the code and the CodeDescription text.
     /// </summary>
+    [Collection("cloud")]
     public class AuthorizerInputCheckTests
     {
-        delegate bool AuthCall(string target, int number, AuthInfoModel authInfo, out AuthResultModel retMsg, out int successAmount);
-
         static AuthInfoModel Info(CloudAuthReqModel req) =>
             new AuthInfoModel { cloudAuthReq = req, m_tokenInfo = new GetTokenInfoRspParas { result = new TokenInfo() } };
 
@@ -27,11 +24,6 @@ namespace Calrebex.Tests
             Assert.Equal(0, amount);
             Assert.Equal(code, retMsg.Code);
             Assert.Equal(CodeDescription.GetCurrentCodeDesc(code), retMsg.Message);
-        }
-
-        public AuthorizerInputCheckTests()
-        {
-            AuthBaseInfo.AppDataPath = Path.Combine(Path.GetTempPath(), "calrebex-tests");
         }
 
         [Fact]

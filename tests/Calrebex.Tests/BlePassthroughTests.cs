@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Calrebex.AuthCollection.Code;
-using Calrebex.AuthCollection.Conf;
 using Calrebex.AuthCollection.Helper;
 using Calrebex.AuthCollection.Model;
 using Calrebex.Stubs;
@@ -20,8 +18,6 @@ namespace Calrebex.Tests
     [Collection("cloud")]
     public class BlePassthroughTests
     {
-        delegate bool AuthCall(string port, int baudRate, AuthInfoModel authInfo, out AuthResultModel retMsg, out int successAmount);
-
         private readonly CloudFixture fixture;
         private readonly AuthCollection.AuthCollection collection = new AuthCollection.AuthCollection();
         private readonly List<int> progress = new List<int>();
@@ -30,10 +26,8 @@ namespace Calrebex.Tests
         public BlePassthroughTests(CloudFixture fixture)
         {
             this.fixture = fixture;
-            AuthBaseInfo.AppDataPath = Path.Combine(Path.GetTempPath(), "calrebex-tests");
             collection.AuthProgressEvent += (s, e) => progress.Add(e.Code);
             collection.AuthMessageEvent += (s, e) => messages.Add(e.MessageDetail);
-            Assert.True(CalrebexCloudIf.UserLogin(new UserLoginReqParas { username = "your_userName", password = "your_password" }, "1.0").success);
         }
 
         /// <summary>A BLE token of its own with a work order, so counts and MACs start afresh.</summary>

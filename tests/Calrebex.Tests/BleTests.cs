@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using Calrebex.AuthCollection;
 using Calrebex.AuthCollection.Code;
-using Calrebex.AuthCollection.Conf;
 using Calrebex.AuthCollection.Model;
 using Calrebex.Stubs;
 using Calrebex.Stubs.Cloud;
@@ -25,8 +24,6 @@ namespace Calrebex.Tests
         public BleTests(CloudFixture fixture)
         {
             cloud = fixture.Cloud;
-            AuthBaseInfo.AppDataPath = Path.Combine(Path.GetTempPath(), "calrebex-tests");
-            Assert.True(CalrebexCloudIf.UserLogin(new UserLoginReqParas { username = "your_userName", password = "your_password" }, "1.0").success);
         }
 
         /// <summary>A new BLE token, with its order "O" + id, carrying these instructions ("code" or "code=extConfig").</summary>

@@ -3,31 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using Calrebex.Stubs.Cloud;
 using ElleLin;
 using Newtonsoft.Json;
 using Xunit;
 
 namespace Calrebex.Tests
 {
-    /// <summary>Starts the cloud stand-in on a free loopback port and points CalrebexCloudIf at it.</summary>
-    public class CloudFixture : IDisposable
-    {
-        public CloudStandIn Cloud { get; } = new CloudStandIn();
-
-        public CloudFixture()
-        {
-            Cloud.Start();
-            CalrebexCloudIf.BaseUrl = Cloud.BaseUrl;
-        }
-
-        public void Dispose() => Cloud.Stop();
-    }
-
-    /// <summary>Tests that use CalrebexCloudIf's process-wide address and session share this collection.</summary>
-    [CollectionDefinition("cloud")]
-    public class CloudCollection : ICollectionFixture<CloudFixture> { }
-
     [Collection("cloud")]
     public class CloudTests
     {

@@ -22,7 +22,6 @@ namespace Calrebex.Tests
         public LinuxSerialTests(CloudFixture fixture)
         {
             cloud = fixture.Cloud;
-            Assert.True(CalrebexCloudIf.UserLogin(new UserLoginReqParas { username = "your_userName", password = "your_password" }, "1.0").success);
         }
 
         /// <summary>A Linux token of the cloud stand-in (a copy of tk-linux with these info fields), with its order ORDER-{id}.</summary>
@@ -231,7 +230,6 @@ namespace Calrebex.Tests
         public LinuxTcpTests(CloudFixture fixture)
         {
             cloud = fixture.Cloud;
-            Assert.True(CalrebexCloudIf.UserLogin(new UserLoginReqParas { username = "your_userName", password = "your_password" }, "1.0").success);
         }
 
         /// <summary>The caller's 4G link: every frame goes to the module stand-in over this connection and its reply frame comes back.</summary>

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Calrebex.AuthCollection.Code;
-using Calrebex.AuthCollection.Conf;
 using Calrebex.AuthCollection.Model;
 using Calrebex.Model;
 using Calrebex.Stubs;
@@ -25,8 +23,6 @@ namespace Calrebex.Tests
         public ThreadTests(CloudFixture fixture)
         {
             this.fixture = fixture;
-            AuthBaseInfo.AppDataPath = Path.Combine(Path.GetTempPath(), "calrebex-tests");
-            Assert.True(CalrebexCloudIf.UserLogin(new UserLoginReqParas { username = "your_userName", password = "your_password" }, "1.0").success);
         }
 
         /// <summary>A Thread module: writes its MAC (NeedWriteMac 3) and takes the country code as a power table (V2).</summary>

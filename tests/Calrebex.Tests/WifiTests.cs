@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using Calrebex.AuthCollection.Code;
-using Calrebex.AuthCollection.Conf;
 using Calrebex.AuthCollection.Model;
 using Calrebex.Model;
 using Calrebex.Stubs;
@@ -21,15 +20,11 @@ namespace Calrebex.Tests
     [Collection("cloud")]
     public class WifiTests
     {
-        internal delegate bool AuthCall(string port, int baudRate, AuthInfoModel authInfo, out AuthResultModel retMsg, out int successAmount);
-
         private readonly CloudFixture fixture;
 
         public WifiTests(CloudFixture fixture)
         {
             this.fixture = fixture;
-            AuthBaseInfo.AppDataPath = Path.Combine(Path.GetTempPath(), "calrebex-tests");
-            Assert.True(CalrebexCloudIf.UserLogin(new UserLoginReqParas { username = "your_userName", password = "your_password" }, "1.0").success);
         }
 
         /// <summary>What a token caller passes: the token info from GetTokenInfo "2.0" (AuthCollectionExample.DemonstrateWifiAuthToken).</summary>

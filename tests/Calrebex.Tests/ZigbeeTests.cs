@@ -19,8 +19,6 @@ namespace Calrebex.Tests
     [Collection("cloud")]
     public class ZigbeeTests
     {
-        delegate bool AuthCall(string port, int baudRate, AuthInfoModel authInfo, out AuthResultModel retMsg, out int successAmount);
-
         // Test-mode flag bytes after the channel: 0x2D = start, PID write, SN (firmware key), auth key, country code V2;
         // 0x02 = none of them (bit 1 switches the PID write off).
         const string AllSteps = "2D", NoSteps = "02";
@@ -33,8 +31,6 @@ namespace Calrebex.Tests
         public ZigbeeTests(CloudFixture fixture)
         {
             this.fixture = fixture;
-            AuthBaseInfo.AppDataPath = Path.Combine(Path.GetTempPath(), "calrebex-tests");
-            Assert.True(CalrebexCloudIf.UserLogin(new UserLoginReqParas { username = "your_userName", password = "your_password" }, "1.0").success);
             auth.AuthProgressEvent += (s, e) => progress.Add(e.Code);
             auth.AuthMessageEvent += (s, e) => messages.Add(e.Message);
         }
