@@ -10,7 +10,8 @@ namespace Calrebex.Tests
     /// A serial link to the module stand-in: a socat pty pair in a temporary directory, with the stand-in on one
     /// end and <see cref="PortName"/> (a link named <c>linkName</c>) for the program. The program's SerialPort can
     /// open a pty only with the LD_PRELOAD library of stubs/ptyshim, which the test run sets (see the test project).
-    /// Dispose stops socat and the stand-in and removes the directory. <see cref="OverTcp"/> gives a TCP stand-in.
+    /// With no protocol nothing answers on the module end (a silent module). Dispose stops socat and the stand-in and
+    /// removes the directory. <see cref="OverTcp"/> gives a TCP stand-in.
     /// </summary>
     public sealed class ModuleLink : IDisposable
     {
@@ -31,6 +32,7 @@ namespace Calrebex.Tests
                 Dispose();
                 throw new InvalidOperationException("socat did not create the pty pair: " + socat.StandardError.ReadToEnd());
             }
+            if (protocol == null) return;
             StandIn = new ModuleStandIn(ModuleProtocol.Create(protocol), DeviceState.FromSettings(settings));
             StandIn.StartSerial(moduleEnd);
         }

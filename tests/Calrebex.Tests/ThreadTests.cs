@@ -138,7 +138,7 @@ namespace Calrebex.Tests
                 Assert.Equal(AuthMsgCode.WriteCountryCodeFail, ret.Code);
                 Assert.Null(link.State.CountryCodeV2);
             }
-            using (var port = new SilentPort())
+            using (var port = new ModuleLink(null))
             {
                 var info = Token("tk-thread");
                 info.authConfig.WifiConfig.EnterTestConfig = new EnterTestConfig { sendRetryTimes = 2, receiveRetryTimes = 3, receiveRetryInterval = 10 };

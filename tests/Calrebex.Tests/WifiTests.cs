@@ -1,8 +1,5 @@
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
-using System.Threading;
 using Calrebex.AuthCollection.Code;
 using Calrebex.AuthCollection.Model;
 using Calrebex.Model;
@@ -238,7 +235,7 @@ namespace Calrebex.Tests
                 Assert.Equal(AuthMsgCode.FingerprintFail, ret.Code);
                 Assert.Null(link.State.Uuid);
             }
-            using (var port = new SilentPort())
+            using (var port = new ModuleLink(null))
             {
                 var info = Token("tk-wifi");
                 info.authConfig.WifiConfig.EnterTestConfig = new EnterTestConfig { sendRetryTimes = 2, receiveRetryTimes = 3, receiveRetryInterval = 10 };
@@ -246,31 +243,6 @@ namespace Calrebex.Tests
                 Assert.Equal(AuthMsgCode.EnterTestModeFail, ret.Code);
             }
             Assert.Equal(CodeDescription.GetCurrentCodeDesc(AuthMsgCode.EnterTestModeFail), messages.Last());
-        }
-
-        /// <summary>A serial port whose other end nobody answers: a socat pty pair with nothing on the module end.</summary>
-        internal sealed class SilentPort : System.IDisposable
-        {
-            private readonly Process socat;
-            private readonly string dir = Path.Combine(Path.GetTempPath(), "silent-" + System.Guid.NewGuid().ToString("N"));
-
-            public SilentPort()
-            {
-                Directory.CreateDirectory(dir);
-                PortName = Path.Combine(dir, "COM7");
-                socat = Process.Start(new ProcessStartInfo("socat", $"pty,raw,echo=0,link={PortName} pty,raw,echo=0,link={PortName}.module") { UseShellExecute = false });
-                for (int i = 0; i < 100 && !File.Exists(PortName + ".module"); i++) Thread.Sleep(50);
-            }
-
-            public string PortName { get; }
-
-            public void Dispose()
-            {
-                if (!socat.HasExited) socat.Kill();
-                socat.WaitForExit(5000);
-                socat.Dispose();
-                Directory.Delete(dir, true);
-            }
         }
     }
 }

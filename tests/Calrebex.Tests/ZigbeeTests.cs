@@ -210,9 +210,8 @@ namespace Calrebex.Tests
             noPid["info"]["productId"] = "";
             using (var link = Module())
                 Fails(auth.ZigbeeTokenSecondCheck, link.PortName, Info("zigbee-nopid"), AuthMsgCode.PidIsEmpty);
-            using (var link = Module())
+            using (var link = new ModuleLink(null))
             {
-                link.StandIn.Stop();
                 var info = Info("zigbee-err");
                 info.authConfig.ZigbeeConfig.EnterTestConfig.sendRetryTimes = 1;
                 Fails(auth.ZigbeeTokenAuth, link.PortName, info, AuthMsgCode.EnterTestModeFail);
