@@ -24,13 +24,23 @@ namespace Calrebex.Tests
             };
             start.EnvironmentVariables["RUN_DEMO_NO_BUILD"] = "1";
             start.EnvironmentVariables.Remove("CALREBEX_CLOUD_URL");
+            // the program's files (Mono's ApplicationData) go to a temporary directory, not the user's ~/.config
+            string appData = Path.Combine(Path.GetTempPath(), "calrebex-demo-" + Guid.NewGuid().ToString("N"));
+            start.EnvironmentVariables["XDG_CONFIG_HOME"] = appData;
             string output;
-            using (Process run = Process.Start(start))
+            try
             {
-                var error = run.StandardError.ReadToEndAsync();
-                output = run.StandardOutput.ReadToEnd();
-                Assert.True(run.WaitForExit(360000), "the demo did not end");
-                Assert.True(run.ExitCode == 0, output + error.Result);
+                using (Process run = Process.Start(start))
+                {
+                    var error = run.StandardError.ReadToEndAsync();
+                    output = run.StandardOutput.ReadToEnd();
+                    Assert.True(run.WaitForExit(360000), "the demo did not end");
+                    Assert.True(run.ExitCode == 0, output + error.Result);
+                }
+            }
+            finally
+            {
+                if (Directory.Exists(appData)) Directory.Delete(appData, true);
             }
 
             // Logged in: the examples start.
