@@ -1,7 +1,7 @@
 // Stand-in: the memory of the module (device) that the program authorizes. There is no module here, so the
 // stand-in keeps what the program writes (MAC, configuration, keys and certificates, country code, files and
 // their CRC) and answers the later reads and checks from it. What the module reports about itself before
-// anything is written (firmware, chip, capability bytes, its own MAC and ids) comes from DeviceSettings.
+// anything is written (firmware, capability bytes, its own MAC and ids) comes from DeviceSettings.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -13,15 +13,13 @@ namespace Calrebex.Stubs
 {
     /// <summary>
     /// What the module says about itself; loaded from a settings JSON so that a run can match a token
-    /// (firmware fingerprint, chip, capability bytes).
+    /// (firmware fingerprint, capability bytes).
     /// </summary>
     public class DeviceSettings
     {
         /// <summary>固件名 / 版本 (固件指纹)</summary>
         public string FirmName { get; set; } = "standin_wifi";
         public string FirmVer { get; set; } = "1.0.0";
-        /// <summary>芯片 (报芯片的协议用)</summary>
-        public string Chip { get; set; } = "BK7231N";
         /// <summary>进入产测时回的能力字节 (十六进制)</summary>
         public string Capability { get; set; } = "00";
         /// <summary>出厂 MAC, 程序写入前读到的值</summary>
@@ -69,8 +67,6 @@ namespace Calrebex.Stubs
         public string CountryCodeV2 { get; set; }
         /// <summary>按类型/名字存的文件</summary>
         public Dictionary<string, DeviceFile> Files { get; set; } = new Dictionary<string, DeviceFile>();
-        /// <summary>没有答复的指令 (十六进制帧), 供测试查看</summary>
-        public List<string> Unanswered { get; set; } = new List<string>();
 
         [JsonIgnore] public string Uuid => (string)Config["uuid"];
         [JsonIgnore] public string AuthKey => (string)(Config["auzkey"] ?? Config["authkey"]);

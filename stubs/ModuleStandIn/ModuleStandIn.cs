@@ -158,7 +158,6 @@ namespace Calrebex.Stubs
                 lock (State)
                 {
                     answers = Protocol.Answer(frame, State)?.ToList() ?? new List<BasicFrame>();
-                    if (answers.Count == 0) State.Unanswered.Add(bytes.ConvertByteToHexString(-1, " "));
                     State.Save(statePath);
                 }
                 foreach (var answer in answers)
