@@ -4,7 +4,7 @@
  * SerialPort issues when it opens a port fail with ENOTTY ("Inappropriate ioctl for device").
  * Loaded with LD_PRELOAD, this library lets those four succeed on a terminal whose driver refuses them
  * (TIOCMGET reads 0); every other ioctl, and these four on a real port, go to libc unchanged.
- * Built by stubs/link.sh: gcc -shared -fPIC -o ptyshim.so ptyshim.c -ldl
+ * Built by stubs/module-link.sh: gcc -shared -fPIC -o ptyshim.so ptyshim.c -ldl
  */
 #define _GNU_SOURCE
 #include <dlfcn.h>
