@@ -30,6 +30,7 @@ namespace Calrebex.Tests
 
         private static string IssueUuid()
         {
+            Assert.True(TryLogin());
             return CalrebexCloudIf.TokenAuth(new TokenAuthReq { tokenId = TokenId, mac = "BC234C", sn = "" }, "1.0").result.uuid;
         }
 
@@ -58,13 +59,34 @@ namespace Calrebex.Tests
         }
 
         [Fact]
-        public void PairingShortLinkOfAUuid()
+        public void LoginWithAWrongPasswordIsRefused()
+        {
+            var rsp = CalrebexCloudIf.UserLogin(new UserLoginReqParas { username = UserName, password = "wrong" }, "1.0");
+            Assert.False(rsp.success);
+            Assert.Equal("user_password_error", rsp.errorCode);
+        }
+
+        [Fact]
+        public void PairingShortLinkOfAUuidIsCreatedOnceAndFoundAgain()
         {
             string uuid = IssueUuid();
-            var link = CalrebexCloudIf.GetShortLinkByUuid(new ShortLinkByUuidReq { uuid = uuid, tokenId = TokenId }, "1.0");
-            Assert.True(link.success);
-            Assert.Equal(uuid, link.result.uuid);
-            Assert.False(string.IsNullOrEmpty(link.result.shortUrl));
+            var req = new ShortLinkByUuidReq { uuid = uuid, tokenId = TokenId };
+            var first = CalrebexCloudIf.GetShortLinkByUuid(req, "1.0");
+            Assert.True(first.success);
+            Assert.Equal(uuid, first.result.uuid);
+            Assert.Equal(first.result.shortUrl, CalrebexCloudIf.GetShortLinkByUuid(req, "1.0").result.shortUrl);
+        }
+
+        [Fact]
+        public void ShortUrlOfAUuidIsBoundToItsAppId()
+        {
+            string uuid = IssueUuid();
+            var created = CreateShortUrl(uuid, "app-one");
+            Assert.True(created.success);
+            Assert.False(string.IsNullOrEmpty(created.result.shortUrl));
+            var other = CreateShortUrl(uuid, "app-two");
+            Assert.False(other.success);
+            Assert.Equal("short_url_different_appid", other.errorCode);
         }
 
         [Fact]
@@ -72,7 +94,6 @@ namespace Calrebex.Tests
         {
             string uuid = IssueUuid();
             var created = CreateShortUrl(uuid, "app-one");
-            Assert.True(created.success);
             var found = CalrebexCloudIf.GetLabelPrintInfo(new LabelPrintInfoReq { type = LabelPrintInfoType.shortUrl.ToString(), value = created.result.shortUrl }, "1.0");
             Assert.True(found.success);
             Assert.Equal(uuid, found.result.uuid);
