@@ -295,6 +295,27 @@ namespace Calrebex.Tests
         }
 
         [Fact]
+        public void A4GRunRidesOutOneReplyLaterThanItsTimeout()
+        {
+            string tokenId = Token(cloud, "tk-linux-4g-late", new { countryCode = "" });
+            using (var link = ModuleLink.OverTcp("linux", Module()))
+            using (var client = new TcpClient("127.0.0.1", link.Port))
+            {
+                var info = Info(tokenId, false);
+                var carry = Carrier(client);
+                int calls = 0;
+                // the first frame's reply comes after that call's timeout (1000 + 4*10 ms), every later one at once
+                info.Linux4GHandler = e =>
+                {
+                    BasicFrame reply = carry(e);
+                    if (calls++ == 0) System.Threading.Thread.Sleep(2000);
+                    return reply;
+                };
+                Assert.True(new AuthCollection.AuthCollection().Linux4GTokenAuth_TCP("127.0.0.1", link.Port, info, out var retMsg, out _), retMsg?.MessageDetail);
+            }
+        }
+
+        [Fact]
         public void OrderAuthOver4GAndTheSecondCheckTakesTheMacOfTheSnFromTheCloud()
         {
             string tokenId = Token(cloud, "tk-linux-4g-order", new

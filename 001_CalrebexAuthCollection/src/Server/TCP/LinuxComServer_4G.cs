@@ -100,6 +100,7 @@ namespace Calrebex.AuthCollection.Server.TCP
 
                 // The timeout is 1000 ms plus the product of the three retry values, for example
                 // 1000 + 300*4*30 = 37000 ms.
+                timeOut = false;
                 timer.Start();
 
                 //是否存在事件(回复给总线)
