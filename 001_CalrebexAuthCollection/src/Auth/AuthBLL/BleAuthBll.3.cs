@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Calrebex.AuthCollection.Code;
 using Calrebex.Module.ProtocolServer.BleCom;
 using ElleLin;
@@ -421,7 +422,7 @@ namespace Calrebex.AuthCollection.Auth.AuthBLL
             {
                 // Both the public and the private MAC must be present; if either is missing the
                 // ref outputs stay unchanged and the call fails with a configuration message.
-                if (string.IsNullOrEmpty(rspParas.result.datas?[0].macMap.public_mac?[0])== false && string.IsNullOrEmpty(rspParas.result.datas?[0].macMap.private_mac?[0]) == false)
+                if (string.IsNullOrEmpty(rspParas.result.datas?.FirstOrDefault()?.macMap.public_mac?.FirstOrDefault())== false && string.IsNullOrEmpty(rspParas.result.datas?.FirstOrDefault()?.macMap.private_mac?.FirstOrDefault()) == false)
                 {
                     // Only the first entry of each list is used when several are returned.
                     bt_mac = rspParas.result.datas[0].macMap.public_mac[0];
