@@ -100,7 +100,7 @@ namespace Calrebex.AuthCollection.Auth.AuthBLL
                 writeMsg.encode = "utf8";
                 if (bleComServer.SendData(18, writeMsg, out responseModel, 1, 60, 50))
                 {
-                    if (responseModel.Ret == true)
+                    if (responseModel?.Ret == true)
                         return true;
                     else
                         return FunctionHelper.ReturnMessage(AuthMsgCode.WriteFindMyFail, out retMsg, CodeDescription.GetCurrentCodeDesc(CommonMsgCode.FirmwareRetFail), false);
