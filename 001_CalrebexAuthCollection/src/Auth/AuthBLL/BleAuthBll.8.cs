@@ -231,7 +231,7 @@ namespace Calrebex.AuthCollection.Auth.AuthBLL
             // A failed work-order lookup is not treated as an error. The MAC query then runs with
             // an empty orderCode.
             var wores = CalrebexCloudIf.GetWorkOrderByTokenId(woreq, "1.0");
-            if (wores.success)
+            if (wores != null && wores.success)
             {
                 workOrderId = wores.result;
             }
@@ -245,7 +245,11 @@ namespace Calrebex.AuthCollection.Auth.AuthBLL
                 printed = ""
             };
             var rsp = CalrebexCloudIf.QueryMacSN(req, "2.0");
-            if (!rsp.success)
+            if (rsp == null)
+            {
+                return FunctionHelper.ReturnMessage(AuthMsgCode.ReadMacFail, out retMsg, CodeDescription.GetCurrentCodeDesc(CommonMsgCode.PleaseCheckNet));
+            }
+            else if (!rsp.success)
             {
                 return FunctionHelper.ReturnMessage(AuthMsgCode.ReadMacFail, out retMsg, "查询mac接口返回错误信息：" + rsp.errorCode + "，" + rsp.errorMsg);
             }
@@ -307,6 +311,10 @@ namespace Calrebex.AuthCollection.Auth.AuthBLL
                 nodeCode = authInfo.cloudAuthReq.nodeCode
             };
             validateRsp = CalrebexCloudIf.AuthValidate(req, "1.0");
+            if (validateRsp == null)
+            {
+                return FunctionHelper.ReturnMessage(AuthMsgCode.AuthValidatenFail, out retMsg, CodeDescription.GetCurrentCodeDesc(CommonMsgCode.PleaseCheckNet));
+            }
             // Both the call and the inner result flag must succeed. A response whose success is
             // true but whose result.result is false is still a failure.
             if (!validateRsp.success || !validateRsp.result.result)
