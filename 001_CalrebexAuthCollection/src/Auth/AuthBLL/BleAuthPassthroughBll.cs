@@ -277,7 +277,7 @@ namespace Calrebex.AuthCollection.Auth.AuthBLL
                 GetWorkOrderByTokenIdRspParas rsp1 = CalrebexCloudIf.GetWorkOrderByTokenId(req1, "1.0");
                 // If the work-order lookup fails, orderCode stays empty and the MAC query is still
                 // sent with it.
-                if (rsp1.success)
+                if (rsp1 != null && rsp1.success)
                 {
                     orderCode = rsp1.result;
                 }
@@ -292,6 +292,10 @@ namespace Calrebex.AuthCollection.Auth.AuthBLL
                     printed = ""
                 };
                 QueryMacSNRspParas_2 rsp = CalrebexCloudIf.QueryMacSN(req, "2.0");
+                if (rsp == null)
+                {
+                    return FunctionHelper.ReturnMessage(AuthMsgCode.ReadMacFail, out retMsg, CommonMsgCode.PleaseCheckNet.GetCurrentCodeDesc());
+                }
                 if (!rsp.success)
                 {
                     return FunctionHelper.ReturnMessage(AuthMsgCode.ReadMacFail, out retMsg, "查询mac接口返回错误信息：" + rsp.errorCode + "，" + rsp.errorMsg);
