@@ -39,9 +39,15 @@ namespace Calrebex.AuthCollection.Auth.AuthBLL
             // the body is fetched again below by DownloadFile.
             System.Net.HttpWebResponse response = (System.Net.HttpWebResponse)Myrequest.GetResponse();
             string fileName = response.Headers["Content-Disposition"];
+            if (fileName == null)
+            {
+                response.Close();
+                return FunctionHelper.ReturnMessage(
+                    AuthMsgCode.WriteHomekitFileFail, out retMsg, CodeDescription.GetCurrentCodeDesc(AuthMsgCode.DownHomekitFileFail));
+            }
             // Everything after "filename=" is kept as the device-side name, quotes or trailing
-            // parameters included; the +9 is the length of "filename=". If the header is missing
-            // or has no "filename=", IndexOf returns -1 and the Remove keeps only what follows the
+            // parameters included; the +9 is the length of "filename=". If the header has no
+            // "filename=", IndexOf returns -1 and the Remove keeps only what follows the
             // first 8 characters.
             fileName = fileName.Remove(0, fileName.IndexOf("filename=")+9);
             response.Close();
