@@ -62,7 +62,7 @@ namespace Calrebex.AuthCollection.Auth.AuthBLL
             strJson.key = keyEnum.ToString();
             // A false return means the serial exchange produced no reply; Ret false means the unit
             // answered but reported failure. Each case maps to its own message.
-            if (linuxComServer.SendData(82, strJson, out publicKeyRsp, 1, 5, 300))
+            if (linuxComServer.SendData(82, strJson, out publicKeyRsp, 1, 5, 300) && publicKeyRsp != null)
             {
                 if (publicKeyRsp.Ret)
                 {
