@@ -19,9 +19,9 @@ namespace Calrebex.AuthCollection.Auth.AuthBLL
             const byte READ_IMEI_CODE = 0x2F;
             ReadIMEIRsp retData;
 
-            // A false send result means no usable reply, reported as FirmwareRetNull; a reply with
-            // Ret false is reported as FirmwareRetFail instead.
-            if (linuxComServer.SendData<BaseReq, ReadIMEIRsp>(READ_IMEI_CODE, null, out retData, 1, 6, 1000))
+            // A false send result or an empty reply means no usable reply, reported as
+            // FirmwareRetNull; a reply with Ret false is reported as FirmwareRetFail instead.
+            if (linuxComServer.SendData<BaseReq, ReadIMEIRsp>(READ_IMEI_CODE, null, out retData, 1, 6, 1000) && retData != null)
             {
                 if (retData.Ret)
                 {
