@@ -72,10 +72,10 @@ namespace Calrebex.AuthCollection.Auth.AuthBLL
                 else
                 {
                     int Code;
-                    // CheckFFSInfo receives the local path of the downloaded certificate as its
-                    // certificate data, so CertData ends up holding that path. It is this same
+                    // CheckFFSInfo receives the contents of the downloaded certificate as its
+                    // certificate data, so CertData ends up holding that text. It is this same
                     // value that is later sent and checked by CRC.
-                    if (CheckFFSInfo(ffsPid, certificateFilePath, rsp, ref writeFFSInfoReq, out Code))
+                    if (CheckFFSInfo(ffsPid, System.IO.File.ReadAllText(certificateFilePath), rsp, ref writeFFSInfoReq, out Code))
                     {
                         return true;
                     }
