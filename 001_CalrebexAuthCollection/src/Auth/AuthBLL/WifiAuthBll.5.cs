@@ -34,10 +34,9 @@ namespace Calrebex.AuthCollection.Auth.AuthBLL
             dynamic req = new ExpandoObject();
             req.imei = cloudIMEI;
             req.uuid = rspParas.result.uuid;
-            // The type check is case-sensitive. "nbIot" must match exactly while "gprs" may appear
-            // anywhere, so a type such as "nb-wifi" falls through to the auzkey branch here but
-            // not in the cloud checks below, which test Contains("nb").
-            if (tokenInfo.result.type.Equals("nbIot") || tokenInfo.result.type.Contains("gprs")) {
+            // The type check is case-sensitive. "nb" and "gprs" may appear anywhere, the same
+            // test the cloud checks below use, so both sides pick the same field.
+            if (tokenInfo.result.type.Contains("nb") || tokenInfo.result.type.Contains("gprs")) {
                 // The access key goes under a different field name per network type. GetConfig
                 // reads it back as Authkey or Auzkey, and the cloud checks choose between them
                 // with the same split.
