@@ -11,6 +11,7 @@ using Calrebex.AuthCollection.Enums;
 using ElleLin;
 using System.Net;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using System.Security.Cryptography;
 using System.Diagnostics;
 
@@ -497,11 +498,11 @@ namespace Calrebex.AuthCollection.Auth.AuthBLL
                     var rspDic = JsonConvert.DeserializeObject<Dictionary<string, object>>(value);
 
 
-                    // Sorting both sides by key makes the order of entries irrelevant, so only
-                    // matching pairs count. Both tables must hold the same set of keys: an extra
-                    // or missing key on either side fails the check even when every shared key
-                    // matches.
-                    var result = rspDic.OrderBy(kvp => kvp.Key).SequenceEqual(Dic.OrderBy(kvp => kvp.Key));
+                    // Comparing both sides as JSON objects by content makes the order of entries
+                    // irrelevant, so only matching pairs count. Both tables must hold the same set
+                    // of keys: an extra or missing key on either side fails the check even when
+                    // every shared key matches.
+                    var result = JToken.DeepEquals(JToken.FromObject(rspDic), JToken.FromObject(Dic));
 
                     if (result)
                     {
