@@ -127,7 +127,7 @@ namespace Calrebex.Tests
                 Assert.True(s.Files["config"].Checked);
                 Assert.True((bool)Held("findmy", "uuid:" + s.Uuid)["used"]);
                 Assert.Equal(findMy2, s.Store["findmyV2"]);
-                Assert.Contains((string)Held("ffs", "sn:" + info.cloudAuthReq.sn)["bssUuid"], s.Store["bssParas"]);
+                Assert.Contains((string)cloud.Data["ffs"].Children<JObject>().Single(r => (string)r["serialNumber"] == info.cloudAuthReq.sn)["bssUuid"], s.Store["bssParas"]);
                 Assert.Equal(calibration, s.Store["calibration"]);
                 Assert.Equal((string)certificate["certificateContent"], s.Store["deviceCertificate"]);
                 Assert.Equal((string)certificate["privateKey"], s.Store["privateKey"]);

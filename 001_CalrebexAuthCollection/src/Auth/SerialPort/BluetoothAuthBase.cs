@@ -491,12 +491,11 @@ namespace Calrebex.AuthCollection.Auth.SerialPort
                     }
                 }
                 // The second test is already covered by the first, because "ffs_token" contains
-                // "ffs". In the same way, the inner Contains("ffs") is also true for "ffs_token",
-                // so GetFFSInfo by order code and SN runs in that case too and may replace the bss
-                // data that came from the token.
+                // "ffs". The inner test matches only the exact "ffs" code, so for "ffs_token" the
+                // bss data that came from the token is kept.
                 if (authInfo.m_tokenInfo.result.instructionsV2.Any(t => t.code.Contains("ffs")) || authInfo.m_tokenInfo.result.instructionsV2.Any(t => t.code.Contains("ffs_token")))
                 {
-                    if (authInfo.m_tokenInfo.result.instructionsV2.Any(t => t.code.Contains("ffs")))
+                    if (authInfo.m_tokenInfo.result.instructionsV2.Any(t => t.code == "ffs"))
                     {
                         if (!mBll.GetFFSInfo(authInfo.orderCode, authInfo.cloudAuthReq.sn, ref bss, out retMsg))
                         {
@@ -881,7 +880,7 @@ namespace Calrebex.AuthCollection.Auth.SerialPort
                 GetFFSTokenRsp ffsinfo = new GetFFSTokenRsp();
                 if (authInfo.m_tokenInfo.result.instructionsV2.Any(t => t.code.Contains("ffs")) || authInfo.m_tokenInfo.result.instructionsV2.Any(t => t.code.Contains("ffs_token")))
                 {
-                    if (authInfo.m_tokenInfo.result.instructionsV2.Any(t => t.code.Contains("ffs")))
+                    if (authInfo.m_tokenInfo.result.instructionsV2.Any(t => t.code == "ffs"))
                     {
                         if (!mBll.GetFFSInfo(authInfo.orderCode, authInfo.cloudAuthReq.sn, ref bss, out retMsg))
                         {
@@ -890,8 +889,8 @@ namespace Calrebex.AuthCollection.Auth.SerialPort
                     }
                     else
                     {
-                        // This else branch is unreachable, since "ffs_token" also satisfies
-                        // Contains("ffs").
+                        // This else branch handles "ffs_token", looking the data up by the
+                        // module's UUID.
                         if (!mBll.UuidGetFFSInfo_Token(getConfigInfoRsp.Uuid, ref ffsinfo, out retMsg))
                         {
                             return false;
