@@ -77,8 +77,10 @@ namespace Calrebex.Tests
                 Assert.Equal((string)auth["accessKey"], (string)link.State.Config["authKey"]);
                 Assert.Equal("CN", link.State.CountryCode);
 
+                var issued = new { data.Mac, data.Uuid };
                 Assert.True(collection.LinuxSecondCheck(link.PortName, 115200, info, out retMsg, out amount), retMsg?.MessageDetail);
                 Assert.Equal(1, amount);
+                Assert.Equal(issued, new { data.Mac, data.Uuid });
             }
         }
 

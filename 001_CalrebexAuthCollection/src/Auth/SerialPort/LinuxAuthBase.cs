@@ -372,10 +372,10 @@ namespace Calrebex.AuthCollection.Auth.SerialPort
                 }
                 SendAuthProgress(AuthMsgCode.RegisterOK, 65);
 
-                // This branch applies only when the cloud response has no structMac list; the main
-                // MAC the cloud assigned overrides the one read from the board whenever the two
-                // differ.
-                if (authRsp?.result?.structMac == null)
+                // This branch applies only when the cloud response has no or an empty structMac
+                // list; the main MAC the cloud assigned overrides the one read from the board
+                // whenever the two differ.
+                if (authRsp?.result?.structMac == null || authRsp.result.structMac.Count == 0)
                 {
                     // 比较MAC
                     if (authRsp.result.mac != MACAddress)
@@ -876,6 +876,8 @@ namespace Calrebex.AuthCollection.Auth.SerialPort
                 }
 
 
+                authData.Mac = MACAddress;
+                authData.Uuid = readConfigInfoRsp.UUID;
                 SendAuthData(authData);//授权成功回传数据
                 SendAuthProgress(CommonMsgCode.SecondCheckOK, 100);
 
