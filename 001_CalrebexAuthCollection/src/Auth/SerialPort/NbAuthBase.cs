@@ -694,8 +694,8 @@ namespace Calrebex.AuthCollection.Auth.SerialPort
             {
                 ResetBL608(m_server);
             }
-            else if (modelChip.Contains("rtl8711") || modelChip.Contains("rtl8710") ||
-                     modelChip.Contains("rtl8196") || modelChip.Contains("rtl8720"))
+            else if (modelChip.ToLower().Contains("rtl8711") || modelChip.ToLower().Contains("rtl8710") ||
+                     modelChip.ToLower().Contains("rtl8196") || modelChip.ToLower().Contains("rtl8720"))
             {// RTL8710模组复位
                 ResetRtlModel();
             }
