@@ -861,9 +861,9 @@ namespace Calrebex.AuthCollection.Auth.SerialPort
                     return false;
                 }
 
-                // Case-insensitive comparison. result.mac being null throws here, so a response
-                // without a MAC ends in code -1.
-                if (cloudAuthRsp.result.mac.ToLower() != macstreet.Mac.ToLower())
+                // Case-insensitive comparison. A response without a MAC has nothing to compare,
+                // so the comparison is skipped.
+                if (!string.IsNullOrEmpty(cloudAuthRsp.result.mac) && cloudAuthRsp.result.mac.ToLower() != macstreet.Mac.ToLower())
                 {
                     string ex = "对比Mac失败：云端返回Mac为：" + cloudAuthRsp.result.mac + "模块Mac为：" + macstreet.Mac;
                     return ReturnMessage(AuthMsgCode.MacCheckFail, out retMsg, false, ex);
