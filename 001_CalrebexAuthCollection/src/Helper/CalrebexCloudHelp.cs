@@ -26,10 +26,10 @@ namespace Calrebex.AuthCollection.Helper
             };
             QueryWorkOrderSupportHomekitRsp QueryRsp =
                 ElleLin.CalrebexCloudIf.QueryWorkOrderSupportHomekit(QueryReq, "1.0");
-            // The response is used without a null check, so an unreachable cloud throws here
-            // instead of setting Code. Code stays -1 whenever the result is returned, including a
+            // A null response, when the cloud is unreachable, counts as a failed query and sets
+            // Code. Code stays -1 whenever the result is returned, including a
             // false result, so -1 means the query itself succeeded.
-            if (QueryRsp.success)
+            if (QueryRsp?.success == true)
             {
                 return QueryRsp.result;
             }
