@@ -42,6 +42,7 @@ namespace Calrebex.AuthCollection.Server.TCP
         /// </summary>
         public override bool SendData<TReq, TRsp>(byte cmd, TReq req, out TRsp rsp, int sendRetryTimes, int receiveRetryTimes, int receiveRetryInterval)
         {
+            System.Timers.Timer timer = null;
             // Exceptions are rethrown unchanged, so JSON and handler errors reach the caller
             // rather than becoming a false result.
             try
@@ -86,7 +87,7 @@ namespace Calrebex.AuthCollection.Server.TCP
                 };
 
                 //超时计数器
-                var timer = new System.Timers.Timer(1000 + sendRetryTimes * receiveRetryTimes * receiveRetryInterval);
+                timer = new System.Timers.Timer(1000 + sendRetryTimes * receiveRetryTimes * receiveRetryInterval);
 
                 //超时计数完成回调
                 timer.Elapsed += (sender, e) =>
@@ -106,6 +107,8 @@ namespace Calrebex.AuthCollection.Server.TCP
                 //是否存在事件(回复给总线)
                 if (Linux4GHandler == null)
                 {
+                    timer.Stop();
+                    timer.Dispose();
                     return false;
                 }
 
@@ -145,7 +148,8 @@ namespace Calrebex.AuthCollection.Server.TCP
             }
             catch (Exception)
             {
-
+                timer?.Stop();
+                timer?.Dispose();
                 throw;
             }
         }
