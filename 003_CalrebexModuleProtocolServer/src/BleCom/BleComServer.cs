@@ -350,10 +350,10 @@ namespace Calrebex.Module.ProtocolServer.BleCom
         public virtual bool TestKey(Func<TestKeyRsp, ReceiveControl> handler
             , int sendRetryTimes = 1, int receiveRetryTimes = 30, int receiveRetryInterval = 300)
         {
-            // Unlike the other dongle sub-commands this one is sent with command byte 0x0A rather
-            // than 0xF0; the handler is called for each reply and its ReceiveControl result
-            // governs further receiving.
-            return SendData<BaseReq, TestKeyRsp>(0x0A, new byte[] { 0x00, 0x03 }, null, handler, sendRetryTimes, receiveRetryTimes, receiveRetryInterval);
+            // Like the other dongle sub-commands this one is sent with command byte 0xF0; the
+            // handler is called for each reply and its ReceiveControl result governs further
+            // receiving.
+            return SendData<BaseReq, TestKeyRsp>(0xF0, new byte[] { 0x00, 0x03 }, null, handler, sendRetryTimes, receiveRetryTimes, receiveRetryInterval);
         }
         /// <summary>
         /// 
