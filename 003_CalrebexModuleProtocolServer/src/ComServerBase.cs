@@ -387,7 +387,7 @@ namespace Calrebex.Module.ProtocolServer
                 {
                     TransactionID = Header,
                     ProtocolIdentifier = new byte[2],
-                    DataLength = CommunicationHelper.CalculateLength(data.Length + 4, 2),
+                    DataLength = CommunicationHelper.CalculateLength((data == null ? 0 : data.Length) + 4, 2),
                     UnitID = UnitId,
                     CMD = new byte[1] { cmd },
                     StartAddress = CommunicationHelper.CalculateLength(startAddress, 2),
@@ -470,7 +470,7 @@ namespace Calrebex.Module.ProtocolServer
                 {
                     TransactionID = Header,
                     ProtocolIdentifier = new byte[2],
-                    DataLength = CommunicationHelper.CalculateLength(data.Length + 4, 2),
+                    DataLength = CommunicationHelper.CalculateLength((data == null ? 0 : data.Length) + 4, 2),
                     UnitID = UnitId,
                     CMD = new byte[1] { cmd },
                     StartAddress = CommunicationHelper.CalculateLength(startAddress, 2),
@@ -480,7 +480,7 @@ namespace Calrebex.Module.ProtocolServer
                 {
                     TransactionID = Header,
                     ProtocolIdentifier = new byte[2],
-                    CMD = new byte[2],
+                    CMD = new byte[1] { cmd },
                     UnitID = UnitId
                 };
 
