@@ -85,19 +85,25 @@ namespace Calrebex.Module.ProtocolServer.ZigbeeCom.ZigbeeDoubleDongle
 
 
                     //派发配对成功消息
-                    if (devicePassThroughMsg.PayLoad == "55aa001a000019" && m_distributor.Count > 0)
+                    lock (m_distributor)
                     {
-                        m_distributor.First().Value(devicePassThroughMsg.DeviceId);
-                        continue;
+                        if (devicePassThroughMsg.PayLoad == "55aa001a000019" && m_distributor.Count > 0)
+                        {
+                            m_distributor.First().Value(devicePassThroughMsg.DeviceId);
+                            continue;
+                        }
                     }
 
-                    // A payload for a device with no registered port ends the loop, which leaves
-                    // any further complete frames in the buffer until more bytes arrive.
-                    if (!m_dispatcher.ContainsKey(devicePassThroughMsg.DeviceId.ToLower())) break;
+                    lock (m_dispatcher)
+                    {
+                        // A payload for a device with no registered port ends the loop, which leaves
+                        // any further complete frames in the buffer until more bytes arrive.
+                        if (!m_dispatcher.ContainsKey(devicePassThroughMsg.DeviceId.ToLower())) break;
 
-                    // Device ids are lowercased on both sides, so the match ignores the case the
-                    // dongle uses.
-                    m_dispatcher[devicePassThroughMsg.DeviceId.ToLower()]?.Invoke(devicePassThroughMsg.PayLoad.ConvertHexStringToByte());
+                        // Device ids are lowercased on both sides, so the match ignores the case the
+                        // dongle uses.
+                        m_dispatcher[devicePassThroughMsg.DeviceId.ToLower()]?.Invoke(devicePassThroughMsg.PayLoad.ConvertHexStringToByte());
+                    }
                 }
             };
         }
@@ -168,7 +174,7 @@ namespace Calrebex.Module.ProtocolServer.ZigbeeCom.ZigbeeDoubleDongle
         private readonly Queue<byte> m_buffer = new Queue<byte>();
         private readonly Mutex m_bufferMutex = new Mutex();
         private int m_bufferCount = 0;
-        private readonly CancellationTokenSource m_tokenSource = new CancellationTokenSource();
+        private CancellationTokenSource m_tokenSource = new CancellationTokenSource();
         public bool IsOpen { get; set; } = false;
         public string PortName { get; set; }
 
@@ -362,6 +368,8 @@ namespace Calrebex.Module.ProtocolServer.ZigbeeCom.ZigbeeDoubleDongle
                 }
 
 
+                m_closing = false;
+                m_tokenSource = new CancellationTokenSource();
                 ListenData();
             }
             catch
@@ -444,7 +452,7 @@ namespace Calrebex.Module.ProtocolServer.ZigbeeCom.ZigbeeDoubleDongle
         {
             if (!IsOpen) return 0;
 
-            cnt = cnt == -1 ? data.Length : cnt;
+            cnt = cnt == -1 ? data.Length - offset : cnt;
 
             try
             {
@@ -452,7 +460,7 @@ namespace Calrebex.Module.ProtocolServer.ZigbeeCom.ZigbeeDoubleDongle
 
                 // The payload travels as a hex string, so DataLength is the character count, twice
                 // the byte count; 3 bytes give "0a0b0c" and DataLength 6.
-                var rawString = data.ConvertByteToHexString(cnt, "");
+                var rawString = data.Skip(offset).Take(cnt).ToArray().ConvertByteToHexString(cnt, "");
                 var request = new SubDevicePassthroughReq_ZigBee
                 {
                     DeviceId = m_deviceID,
@@ -477,9 +485,9 @@ namespace Calrebex.Module.ProtocolServer.ZigbeeCom.ZigbeeDoubleDongle
 
                 Console.WriteLine($@"###################   [{GetHashCode()}] [0x18Wite {_data.ConvertByteToHexString()}] {DateTime.Now:yyyy-MM-dd hh:mm:ss fff}");
 
-                // The whole frame is sent from the given offset with its full length, so a
-                // non-zero offset would make the range run past the end of the frame array.
-                m_serialPortRef.SerialPort.Write(_data, offset, _data.Length);
+                // The whole frame is sent from its start with its full length; the offset only
+                // selects the payload bytes taken from the caller's array.
+                m_serialPortRef.SerialPort.Write(_data, 0, _data.Length);
             }
             catch (Exception ex)
             {
@@ -492,32 +500,34 @@ namespace Calrebex.Module.ProtocolServer.ZigbeeCom.ZigbeeDoubleDongle
 
         public int Read(byte[] data, int offset = 0, int cnt = -1)
         {
+            m_bufferMutex.WaitOne();
             try
             {
                 Console.WriteLine($@"###################   [{GetHashCode()}] [Read Start {cnt} {DateTime.Now:yyyy-MM-dd hh:mm:ss fff}");
-                m_bufferMutex.WaitOne();
 
                 if (!IsOpen) return 0;
 
-                // With cnt -1 this reads the smaller of the caller's array length and the queued
-                // byte count; an explicit cnt above the queued count makes Dequeue throw.
-                if (cnt == -1) cnt = data.Length < m_buffer.Count ? data.Length : m_bufferCount;
+                // With cnt -1 this reads the smaller of the caller's space after the offset and the
+                // queued byte count; an explicit cnt above the queued count makes Dequeue throw.
+                if (cnt == -1) cnt = data.Length - offset < m_buffer.Count ? data.Length - offset : m_bufferCount;
                 for (var i = 0; i < cnt; i++)
                 {
-                    data[i] = m_buffer.Dequeue();
+                    data[offset + i] = m_buffer.Dequeue();
                 }
                 m_bufferCount -= cnt;
 
-                m_bufferMutex.ReleaseMutex();
                 Console.WriteLine($@"###################   [{GetHashCode()}] [Read End {cnt} {DateTime.Now:yyyy-MM-dd hh:mm:ss fff}");
-                // Returning 0 from the closed check leaves the mutex held, since the release is
-                // only reached on the success path.
+                // The mutex is released on every path, including the closed check.
                 return cnt;
             }
             catch (Exception ex)
             {
                 Debug.WriteLine("PTP [Read]引发异常" + ex.Message + "/r/n" + ex.StackTrace);
                 return 0;
+            }
+            finally
+            {
+                m_bufferMutex.ReleaseMutex();
             }
         }
 
@@ -542,13 +552,14 @@ namespace Calrebex.Module.ProtocolServer.ZigbeeCom.ZigbeeDoubleDongle
             if (paras is ComPortParas pa)
             {
                 var port = m_serialPortRef.SerialPort;
-                // Only non-null fields change the port; these settings apply to the shared
-                // physical port, so they affect every virtual port on the same port name.
+                // Only non-null fields change the port, and the read buffer size only while it is
+                // closed; these settings apply to the shared physical port, so they affect every
+                // virtual port on the same port name.
                 if (pa.BaudRate != null) port.BaudRate = pa.BaudRate ?? 38400;
                 if (pa.DataBits != null) port.DataBits = pa.DataBits ?? 8;
                 if (pa.Parity != null) port.Parity = pa.Parity ?? Parity.None;
                 if (pa.StopBits != null) port.StopBits = pa.StopBits ?? StopBits.One;
-                if (pa.ReadBufferSize != null) port.ReadBufferSize = pa.ReadBufferSize ?? 4096;
+                if (pa.ReadBufferSize != null && !port.IsOpen) port.ReadBufferSize = pa.ReadBufferSize ?? 4096;
                 if (pa.WriteBufferSize != null) port.WriteBufferSize = pa.WriteBufferSize ?? 2048;
                 if (pa.ReadTimeout != null) port.ReadTimeout = pa.ReadTimeout ?? 1000;
             }
