@@ -43,7 +43,7 @@ namespace Calrebex.AuthCollection.Auth.AuthBLL
                 partitionStartReq.size = certificate.Length;
                 // The start message announces the total length so the device can expect the
                 // chunks; a failed start ends the write before any data is sent.
-                if (linuxComServer.SendData(82, partitionStartReq, out ret, 1, 5, 300))
+                if (linuxComServer.SendData(82, partitionStartReq, out ret, 1, 5, 300) && ret != null)
                 {
                     if (!ret.Ret)
                     {
@@ -70,7 +70,7 @@ namespace Calrebex.AuthCollection.Auth.AuthBLL
                     // The offset lets the device place each chunk; any failed chunk aborts the
                     // whole write and no finish message is sent.
                     partitionDataReq.offset = i;
-                    if (linuxComServer.SendData(82, partitionDataReq, out ret, 1, 5, 300))
+                    if (linuxComServer.SendData(82, partitionDataReq, out ret, 1, 5, 300) && ret != null)
                     {
                         if (!ret.Ret)
                         {
@@ -92,7 +92,7 @@ namespace Calrebex.AuthCollection.Auth.AuthBLL
                 partitionFinishReq.crc32 = certificate != null ? certificateCrc : 0;
                 // The finish step allows 10 where the other steps allow 5, giving the device more
                 // room to check and store the assembled data.
-                if (linuxComServer.SendData(82, partitionFinishReq, out ret, 1, 10, 300))
+                if (linuxComServer.SendData(82, partitionFinishReq, out ret, 1, 10, 300) && ret != null)
                 {
                     if (!ret.Ret)
                     {
@@ -112,7 +112,7 @@ namespace Calrebex.AuthCollection.Auth.AuthBLL
                 // The short path reads a PublicKeyRsp and reports only the firmware reason,
                 // without a step prefix.
                 PublicKeyRsp retMsg = new PublicKeyRsp();
-                if (linuxComServer.SendData(82, data, out retMsg, 1, 5, 300))
+                if (linuxComServer.SendData(82, data, out retMsg, 1, 5, 300) && retMsg != null)
                 {
                     if (!retMsg.Ret)
                     { 
@@ -155,7 +155,7 @@ namespace Calrebex.AuthCollection.Auth.AuthBLL
             };
             // A false return from SendData is reported as no reply; a reply with Ret false is
             // reported as a device failure.
-            if (linuxComServer.SendData(82, data, out ret, 1, 5, 300))
+            if (linuxComServer.SendData(82, data, out ret, 1, 5, 300) && ret != null)
             {
                 if (!ret.Ret)
                 {

@@ -200,9 +200,9 @@ namespace Calrebex.AuthCollection.Auth.AuthBLL
 
             BaseRsp endRsp;
 
-            // If the end command comes back successful, endRsp is dereferenced without a null
-            // check, unlike the start and chunk replies.
-            if (linuxComServer.SendData(54, endFFSInfoReq, out endRsp, 1, 50, 200))
+            // A successful end command with no reply counts as a failure, like the start and
+            // chunk replies.
+            if (linuxComServer.SendData(54, endFFSInfoReq, out endRsp, 1, 50, 200) && endRsp != null)
             {
                 if (endRsp.Ret)
                 {
@@ -224,7 +224,7 @@ namespace Calrebex.AuthCollection.Auth.AuthBLL
             // Command 55 carries no payload, so a null request is passed. The reply holds one CRC
             // per field written by WriteFFSInfo.
             bool uAction = linuxComServer.SendData(55, temp, out CheckResult, 1, 70, 90);
-            if (uAction)
+            if (uAction && CheckResult != null)
             {
                 if (CheckResult.Ret)
                 {
@@ -502,9 +502,8 @@ namespace Calrebex.AuthCollection.Auth.AuthBLL
             retMsg = null;
             BaseReq temp = null;
 
-            if (linuxComServer.SendData(69, temp, out ReadHomekitRsp retInfo, 1, 5, 2000))
+            if (linuxComServer.SendData(69, temp, out ReadHomekitRsp retInfo, 1, 5, 2000) && retInfo != null)
             {
-                // retInfo is dereferenced without a null check once the send has succeeded.
                 if (retInfo.Ret)
                 {
                     // The fields are compared with Equals on the values held on the host. A null
