@@ -200,7 +200,7 @@ namespace Calrebex.AuthCollection.Auth.SerialPort
                 }
 
                 // This is an ordinal, case-sensitive match on upper-case "RTL", unlike the
-                // lower-case matches in HardReset.
+                // case-insensitive matches in HardReset.
                 if (modelChip.Contains("RTL"))
                 {
                     // Find returns 0 when 2 is absent, so "== 2" is the real test that capability
@@ -1232,9 +1232,8 @@ namespace Calrebex.AuthCollection.Auth.SerialPort
         }
 
         /// <summary>
-        /// Chooses the pin sequence by matching modelChip text. The ecr6600 and bl608 checks
-        /// lower-case the name first, but the rtl checks compare case-sensitively against
-        /// lower-case strings. So a name such as "RTL8711" falls through to the generic ResetModel.
+        /// Chooses the pin sequence by matching modelChip text; every check lower-cases the name
+        /// first, so a name such as "RTL8711" gets the RTL reset.
         /// </summary>
         private void HardReset(string modelChip)
         {
@@ -1246,8 +1245,8 @@ namespace Calrebex.AuthCollection.Auth.SerialPort
             {
                 ResetBL608(this.m_server);
             }
-            else if (modelChip.Contains("rtl8711") || modelChip.Contains("rtl8710")
-                            || modelChip.Contains("rtl8196") || modelChip.Contains("rtl8720"))
+            else if (modelChip.ToLower().Contains("rtl8711") || modelChip.ToLower().Contains("rtl8710")
+                            || modelChip.ToLower().Contains("rtl8196") || modelChip.ToLower().Contains("rtl8720"))
             {
                 ResetRtlModel();
             }

@@ -1392,9 +1392,8 @@ namespace Calrebex.AuthCollection.Auth.SerialPort
         }
 
         /// <summary>
-        /// The reset sequence depends on the chip name. The ECR6600-TS2D and BL608 checks ignore
-        /// case, while the RTL checks are case-sensitive and lowercase. Any other chip uses the
-        /// base ResetModel.
+        /// The reset sequence depends on the chip name; every check ignores case. Any other chip
+        /// uses the base ResetModel.
         /// </summary>
         private void HardReset(string modelChip)
         {
@@ -1406,7 +1405,7 @@ namespace Calrebex.AuthCollection.Auth.SerialPort
             {
                 ResetBL608(m_server);
             }
-            else if (modelChip.Contains("rtl8711") || modelChip.Contains("rtl8710") || modelChip.Contains("rtl8196") || modelChip.Contains("rtl8720"))
+            else if (modelChip.ToLower().Contains("rtl8711") || modelChip.ToLower().Contains("rtl8710") || modelChip.ToLower().Contains("rtl8196") || modelChip.ToLower().Contains("rtl8720"))
             {
                 ResetRtlModel();
             }
