@@ -358,7 +358,7 @@ namespace Calrebex.AuthCollection.Auth.SerialPort
                 SendAuthProgress(AuthMsgCode.RegisterOK, 25);
 
                 //mac wirte
-                if (cloudAuthRsp?.result?.structMac == null)
+                if (cloudAuthRsp?.result?.structMac == null || cloudAuthRsp.result.structMac.Count == 0)
                 {
                     if (readMacSwitch && cloudAuthRsp.result.mac != macresult.Mac && macresult.Mac != null)
                     {

@@ -373,10 +373,10 @@ namespace Calrebex.AuthCollection.Auth.TCP
                 SendAuthProgress(AuthMsgCode.RegisterOK, 65);
 
                 #region 写入主MAC
-                // Used when the cloud returns a single MAC with no structMac list. The module is
-                // written only if its current MAC differs, and it is then read back and must equal
-                // the cloud value exactly.
-                if (cloudRsp?.result?.structMac == null)
+                // Used when the cloud returns a single MAC with no or an empty structMac list. The
+                // module is written only if its current MAC differs, and it is then read back and
+                // must equal the cloud value exactly.
+                if (cloudRsp?.result?.structMac == null || cloudRsp.result.structMac.Count == 0)
                 {
                     if (cloudRsp.result.mac != masterMac)
                     {
