@@ -267,8 +267,10 @@ namespace Calrebex.Tests
                 Assert.Equal(data.Mac, link.State.Mac);
                 Assert.Equal((string)auth["accessKey"], (string)link.State.Config["authKey"]);
 
+                var issued = new { data.Mac, data.Uuid };
                 Assert.True(collection.LinuxSecondCheck_TCP("127.0.0.1", link.Port, info, out retMsg, out amount), retMsg?.MessageDetail);
                 Assert.Equal(1, amount);
+                Assert.Equal(issued, new { data.Mac, data.Uuid });
             }
         }
 
@@ -291,8 +293,10 @@ namespace Calrebex.Tests
                 Assert.Equal((string)auth["accessKey"], (string)link.State.Config["authKey"]);
                 Assert.Equal("CN", link.State.CountryCode);
 
+                var issued = new { data.Mac, data.Uuid };
                 Assert.True(collection.Linux4GTokenSecondCheck_TCP("127.0.0.1", link.Port, info, out retMsg, out amount), retMsg?.MessageDetail);
                 Assert.Equal(1, amount);
+                Assert.Equal(issued, new { data.Mac, data.Uuid });
             }
         }
 

@@ -673,6 +673,8 @@ namespace Calrebex.AuthCollection.Auth.TCP
                         return false;
                     }
                 }
+                authData.Mac = productMac;
+                authData.Uuid = readConfigInfoRsp.UUID;
                 SendAuthData(authData);
                 SendAuthProgress(CommonMsgCode.SecondCheckOK, 100);
                 code = CommonMsgCode.SecondCheckOK;

@@ -921,6 +921,8 @@ namespace Calrebex.AuthCollection.Auth.TCP
                         return ret;
                     }
                 }
+                authData.Mac = masterMac;
+                authData.Uuid = readConfigInfo.UUID;
                 SendAuthData(authData);
                 SendAuthProgress(CommonMsgCode.SecondCheckOK, 100);
                 code = CommonMsgCode.SecondCheckOK;
