@@ -41,7 +41,7 @@ namespace Calrebex.AuthCollection.Auth.AuthBLL
             // The cloud answer is returned through rsp even on failure so callers can inspect it;
             // a failure adds no detail text to retMsg.
             rsp = CalrebexCloudIf.GetProductionInfoDetail(new ProductionInfoDetailReq() { type = keytype, value = value });
-            if (rsp.success)
+            if (rsp?.success == true)
                 return true;
             else
                 return FunctionHelper.ReturnMessage(AuthMsgCode.GetProductionInfoDetailFail, out retMsg, "");
