@@ -20,7 +20,7 @@ namespace Calrebex.AuthCollection.Auth.SerialPort
     public class NbAuthBase : SerialPortAuthBase
     {
         public WiFiComServer m_server { get; set; }
-        private static readonly object o = new object();
+        private static readonly object resetLock = new object();
         public bool isOrderAuth { get; set; }
 
         /// <summary>
@@ -713,7 +713,7 @@ namespace Calrebex.AuthCollection.Auth.SerialPort
             try
             {
                 // A static lock, so modules on different ports are never toggled at the same time.
-                lock (o)
+                lock (resetLock)
                 {
                     // Drives the DTR and RTS lines through a timed sequence with 100 ms between
                     // steps; the order of the steps matters.
@@ -741,7 +741,7 @@ namespace Calrebex.AuthCollection.Auth.SerialPort
         {
             try
             {
-                lock (o)
+                lock (resetLock)
                 {
                     // Pulses RTS high, low, then high again with 100 ms steps to reset the module.
                     obj.GetConnectExtensions<IComPortSignal>().SetSignal(SignalType.Rts, true);

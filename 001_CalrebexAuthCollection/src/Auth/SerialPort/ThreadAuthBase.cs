@@ -1260,7 +1260,7 @@ namespace Calrebex.AuthCollection.Auth.SerialPort
         /// A single static lock shared by every instance, so port-signal reset sequences run one at
         /// a time across all ports in the process.
         /// </summary>
-        static object o = new object();
+        static object resetLock = new object();
         /// <summary>
         /// Toggles RTS and DTR with 100 ms gaps to power-cycle the module, taking about 400 ms in
         /// all. The static lock keeps two threads from interleaving their signal sequences.
@@ -1271,7 +1271,7 @@ namespace Calrebex.AuthCollection.Auth.SerialPort
         {
             try
             {
-                lock (o)
+                lock (resetLock)
                 {
                     obj.GetConnectExtensions<IComPortSignal>().SetSignal(SignalType.RTS, false);
                     Thread.Sleep(100);
@@ -1297,7 +1297,7 @@ namespace Calrebex.AuthCollection.Auth.SerialPort
         {
             try
             {
-                lock (o)
+                lock (resetLock)
                 {
                     obj.GetConnectExtensions<IComPortSignal>().SetSignal(SignalType.DTR, true);//关掉3.3v
                     Thread.Sleep(100);

@@ -1419,7 +1419,7 @@ namespace Calrebex.AuthCollection.Auth.SerialPort
         /// <summary>
         /// Shared by all instances, so reset pin sequences on different ports never interleave.
         /// </summary>
-        private static readonly object o = new object();
+        private static readonly object resetLock = new object();
         /// <summary>
         /// Power is cut, FW_Prog is raised, power is restored, FW_Prog is released, and power is
         /// cut again, with 100 ms between steps. Changing the order or the delays changes the boot
@@ -1429,7 +1429,7 @@ namespace Calrebex.AuthCollection.Auth.SerialPort
         {
             try
             {
-                lock (o)
+                lock (resetLock)
                 {
                     obj.GetConnectExtensions<IComPortSignal>().SetSignal(SignalType.Luat_Close, false);//掉电,电平低
                     Thread.Sleep(100);
@@ -1457,7 +1457,7 @@ namespace Calrebex.AuthCollection.Auth.SerialPort
         {
             try
             {
-                lock (o)
+                lock (resetLock)
                 {
                     obj.GetConnectExtensions<IComPortSignal>().SetSignal(SignalType.FW_Prog, true);//FW_Prog 拉高
                     Thread.Sleep(100);
