@@ -21,7 +21,7 @@ namespace Calrebex.AuthCollection.Auth.AuthBLL
             LinuxAuthModel.GeneralConfigReadOnceRsp readResult = new LinuxAuthModel.GeneralConfigReadOnceRsp();
             // A false return from SendData means no usable reply arrived, so it is reported as a
             // firmware timeout. The 1, 10, 300 arguments are passed through unchanged.
-            if (((bool)(linuxComServer.SendData(82, dataContract, out readResult, 1, 10, 300))))
+            if (linuxComServer.SendData(82, dataContract, out readResult, 1, 10, 300))
             {
                 if(readResult == null)
                 {
