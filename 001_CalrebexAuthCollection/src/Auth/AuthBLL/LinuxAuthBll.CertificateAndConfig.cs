@@ -176,7 +176,7 @@ namespace Calrebex.AuthCollection.Auth.AuthBLL
         public bool WriteConfigInfo(WriteConfigInfoReq req, out AuthResultModel retMsg)
         {
             retMsg = null;
-            if (linuxComServer.SendData(3, req, out BaseRsp ret, 1, 20, 1000))
+            if (linuxComServer.SendData((byte)Cmd.WriteConfigInfo, req, out BaseRsp ret, 1, 20, 1000))
             {
                 // A reply that is null despite a successful send is reported as no reply, not as a
                 // device failure.

@@ -134,7 +134,7 @@ namespace Calrebex.AuthCollection.Auth.AuthBLL
         {
             retMsg = null;
             BaseReq req = new BaseReq(); 
-            if (this.linuxComServer.SendData<BaseReq, ReadConfigInfoRsp>((Byte)4, req, out rsp, 1, 6, 1000))
+            if (this.linuxComServer.SendData<BaseReq, ReadConfigInfoRsp>((byte)Cmd.ReadConfigInfo, req, out rsp, 1, 6, 1000))
             {
                 if (rsp == null)
                 {

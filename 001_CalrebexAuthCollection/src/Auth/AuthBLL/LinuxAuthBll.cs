@@ -35,7 +35,7 @@ namespace Calrebex.AuthCollection.Auth.AuthBLL
                 // returns on the first reply that arrives, whatever the reply contains.
                 for (int i = 0; i < sendRetryTimes; i++)
                 {
-                    if (linuxComServer.SendData(0x00, req, out rsp, 1, receiveRetryTimes, receiveRetryInterval))
+                    if (linuxComServer.SendData((byte)Cmd.SwitchTestMode, req, out rsp, 1, receiveRetryTimes, receiveRetryInterval))
                     {
                         return true;
                     }
