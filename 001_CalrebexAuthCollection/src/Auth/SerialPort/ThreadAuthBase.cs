@@ -200,7 +200,7 @@ namespace Calrebex.AuthCollection.Auth.SerialPort
                 }
 
                 // This is an ordinal, case-sensitive match on upper-case "RTL", unlike the
-                // lower-case matches in HardReset.
+                // case-insensitive matches in HardReset.
                 if (modelChip.Contains("RTL"))
                 {
                     // Find returns 0 when 2 is absent, so "== 2" is the real test that capability
@@ -861,9 +861,9 @@ namespace Calrebex.AuthCollection.Auth.SerialPort
                     return false;
                 }
 
-                // Case-insensitive comparison. result.mac being null throws here, so a response
-                // without a MAC ends in code -1.
-                if (cloudAuthRsp.result.mac.ToLower() != macstreet.Mac.ToLower())
+                // Case-insensitive comparison. A response without a MAC has nothing to compare,
+                // so the comparison is skipped.
+                if (!string.IsNullOrEmpty(cloudAuthRsp.result.mac) && cloudAuthRsp.result.mac.ToLower() != macstreet.Mac.ToLower())
                 {
                     string ex = "对比Mac失败：云端返回Mac为：" + cloudAuthRsp.result.mac + "模块Mac为：" + macstreet.Mac;
                     return ReturnMessage(AuthMsgCode.MacCheckFail, out retMsg, false, ex);
@@ -1232,9 +1232,8 @@ namespace Calrebex.AuthCollection.Auth.SerialPort
         }
 
         /// <summary>
-        /// Chooses the pin sequence by matching modelChip text. The ecr6600 and bl608 checks
-        /// lower-case the name first, but the rtl checks compare case-sensitively against
-        /// lower-case strings. So a name such as "RTL8711" falls through to the generic ResetModel.
+        /// Chooses the pin sequence by matching modelChip text; every check lower-cases the name
+        /// first, so a name such as "RTL8711" gets the RTL reset.
         /// </summary>
         private void HardReset(string modelChip)
         {
@@ -1246,8 +1245,8 @@ namespace Calrebex.AuthCollection.Auth.SerialPort
             {
                 ResetBL608(this.m_server);
             }
-            else if (modelChip.Contains("rtl8711") || modelChip.Contains("rtl8710")
-                            || modelChip.Contains("rtl8196") || modelChip.Contains("rtl8720"))
+            else if (modelChip.ToLower().Contains("rtl8711") || modelChip.ToLower().Contains("rtl8710")
+                            || modelChip.ToLower().Contains("rtl8196") || modelChip.ToLower().Contains("rtl8720"))
             {
                 ResetRtlModel();
             }
@@ -1261,7 +1260,7 @@ namespace Calrebex.AuthCollection.Auth.SerialPort
         /// A single static lock shared by every instance, so port-signal reset sequences run one at
         /// a time across all ports in the process.
         /// </summary>
-        static object o = new object();
+        static object resetLock = new object();
         /// <summary>
         /// Toggles RTS and DTR with 100 ms gaps to power-cycle the module, taking about 400 ms in
         /// all. The static lock keeps two threads from interleaving their signal sequences.
@@ -1272,7 +1271,7 @@ namespace Calrebex.AuthCollection.Auth.SerialPort
         {
             try
             {
-                lock (o)
+                lock (resetLock)
                 {
                     obj.GetConnectExtensions<IComPortSignal>().SetSignal(SignalType.RTS, false);
                     Thread.Sleep(100);
@@ -1298,7 +1297,7 @@ namespace Calrebex.AuthCollection.Auth.SerialPort
         {
             try
             {
-                lock (o)
+                lock (resetLock)
                 {
                     obj.GetConnectExtensions<IComPortSignal>().SetSignal(SignalType.DTR, true);//关掉3.3v
                     Thread.Sleep(100);

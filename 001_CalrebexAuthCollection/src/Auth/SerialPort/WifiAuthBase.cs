@@ -358,7 +358,7 @@ namespace Calrebex.AuthCollection.Auth.SerialPort
                 SendAuthProgress(AuthMsgCode.RegisterOK, 25);
 
                 //mac wirte
-                if (cloudAuthRsp?.result?.structMac == null)
+                if (cloudAuthRsp?.result?.structMac == null || cloudAuthRsp.result.structMac.Count == 0)
                 {
                     if (readMacSwitch && cloudAuthRsp.result.mac != macresult.Mac && macresult.Mac != null)
                     {
@@ -1392,9 +1392,8 @@ namespace Calrebex.AuthCollection.Auth.SerialPort
         }
 
         /// <summary>
-        /// The reset sequence depends on the chip name. The ECR6600-TS2D and BL608 checks ignore
-        /// case, while the RTL checks are case-sensitive and lowercase. Any other chip uses the
-        /// base ResetModel.
+        /// The reset sequence depends on the chip name; every check ignores case. Any other chip
+        /// uses the base ResetModel.
         /// </summary>
         private void HardReset(string modelChip)
         {
@@ -1406,7 +1405,7 @@ namespace Calrebex.AuthCollection.Auth.SerialPort
             {
                 ResetBL608(m_server);
             }
-            else if (modelChip.Contains("rtl8711") || modelChip.Contains("rtl8710") || modelChip.Contains("rtl8196") || modelChip.Contains("rtl8720"))
+            else if (modelChip.ToLower().Contains("rtl8711") || modelChip.ToLower().Contains("rtl8710") || modelChip.ToLower().Contains("rtl8196") || modelChip.ToLower().Contains("rtl8720"))
             {
                 ResetRtlModel();
             }
@@ -1420,7 +1419,7 @@ namespace Calrebex.AuthCollection.Auth.SerialPort
         /// <summary>
         /// Shared by all instances, so reset pin sequences on different ports never interleave.
         /// </summary>
-        private static readonly object o = new object();
+        private static readonly object resetLock = new object();
         /// <summary>
         /// Power is cut, FW_Prog is raised, power is restored, FW_Prog is released, and power is
         /// cut again, with 100 ms between steps. Changing the order or the delays changes the boot
@@ -1430,7 +1429,7 @@ namespace Calrebex.AuthCollection.Auth.SerialPort
         {
             try
             {
-                lock (o)
+                lock (resetLock)
                 {
                     obj.GetConnectExtensions<IComPortSignal>().SetSignal(SignalType.Luat_Close, false);//掉电,电平低
                     Thread.Sleep(100);
@@ -1458,7 +1457,7 @@ namespace Calrebex.AuthCollection.Auth.SerialPort
         {
             try
             {
-                lock (o)
+                lock (resetLock)
                 {
                     obj.GetConnectExtensions<IComPortSignal>().SetSignal(SignalType.FW_Prog, true);//FW_Prog 拉高
                     Thread.Sleep(100);
