@@ -1,4 +1,4 @@
-// Stand-in: a Bluetooth pass-through dongle (Header 66 AA, CMD F0, ProtocolType 03, SubCMD FF 0A or 00 03) with a
+// Stand-in: a Bluetooth pass-through dongle (Header 66 AA, CMD F0, ProtocolType 03, SubCMD FF 0A) with a
 // finished BLE product behind it, as BluetoothPassthroughComServer drives them. The dongle takes
 // {devid, data_len, payload} from the frame, lets the product answer the BLE frame hex-encoded in payload from
 // DeviceState (BleProtocol's answers, plus the product's MAC read) and wraps the reply the same way, with the same
@@ -18,7 +18,7 @@ namespace Calrebex.Stubs
         {
             var ex = frame.CMD[0] == 0xF0 ? AsEx(frame) : null;
             string sub = ex?.SubCMD.ConvertByteToHexString();
-            if (ex == null || ex.ProtocolType[0] != 0x03 || (sub != "ff0a" && sub != "0003")) yield break;
+            if (ex == null || ex.ProtocolType[0] != 0x03 || sub != "ff0a") yield break;
 
             // 透传请求 {devid, data_len, payload}: data_len 与 payload 不符, 或 payload 不是一帧完整的蓝牙帧时不转发
             var req = Json(ex);

@@ -4,6 +4,9 @@ using System.Linq;
 using Calrebex.AuthCollection.Code;
 using Calrebex.AuthCollection.Helper;
 using Calrebex.AuthCollection.Model;
+using Calrebex.AuthCollection.Server;
+using Calrebex.Model;
+using Calrebex.Module;
 using Calrebex.Stubs;
 using ElleLin;
 using Newtonsoft.Json.Linq;
@@ -102,6 +105,15 @@ namespace Calrebex.Tests
                 JObject auth = Auths(token).Single();
                 Assert.Equal("C8478C001122", (string)auth["mac"]);
                 Holds(link, auth);
+
+                // the handler overload passes through the same way: the product answers its MAC read
+                var server = new CommunicationServerBuilder().UseSerialPort(new ComPortParas { PortName = link.PortName, BaudRate = 9600 })
+                    .Build<BluetoothPassthroughComServer>();
+                string mac = null;
+                server.Start();
+                try { Assert.True(server.SendData<object, ReadMacRsp>(0x13, null, r => { mac = r?.Mac; return CommunicationServer.ReceiveControl.Break; }, 1, 3, 300)); }
+                finally { server.Stop(); }
+                Assert.Equal("c8478c001122", mac);
             }
         }
 

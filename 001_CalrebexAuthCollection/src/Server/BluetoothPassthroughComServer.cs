@@ -200,10 +200,8 @@ namespace Calrebex.AuthCollection.Server
                 DataLength = Convert.ToUInt32(str.Length),
                 PayLoad = str
             };
-            // The handler overload tunnels through sub-command 0x00 0x03, while the out overload
-            // uses 0xFF 0x0A; both go out under command 0xF0, so changing either changes which
-            // gateway operation the frame reaches.
-            byte[] BPTCmd = new byte[] { 0x00, 0x03 };
+            //Send Bluetooth Passthrogh frame, cmd 0xF0, subCmd 0xFF0A, as the out overload does
+            byte[] BPTCmd = new byte[] { 0xFF, 0x0A };
             if (!BaseSendData<BluetoothPassthroughComServer.BluetoothPassthroughReq, BluetoothPassthroughComServer.BluetoothPassthroughRsp>((Byte)0xF0, BPTCmd, BPTReq, (sendRsp) =>
             {
                 //The receiving data is on the same device
