@@ -9,6 +9,6 @@ namespace Calrebex.Module.ProtocolServer.LinuxCom
         /// rtsp视频流地址
         /// </summary>
         [Newtonsoft.Json.JsonProperty(PropertyName = "rtspUrl")]
-        public int RTSPUrl { get; set; }
+        public string RTSPUrl { get; set; }
     }
 }
